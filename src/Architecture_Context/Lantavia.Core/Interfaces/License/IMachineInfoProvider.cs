@@ -1,0 +1,7 @@
+namespace Lantavia.Core.Interfaces.License
+{
+    public interface IMachineInfoProvider
+    {
+        string GetMachineHardwareId();
+    }
+}

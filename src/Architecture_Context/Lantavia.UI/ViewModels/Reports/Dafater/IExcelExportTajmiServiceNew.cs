@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Lantavia.UI.ViewModels.Reports.Dafater
+{
+    public interface IExcelExportTajmiServiceNew
+    {
+        Task<string> ExportToExcelTajmiAsync(string filePath, int companyId, int financialYearId, long fromDate, long toDate);
+    }
+}

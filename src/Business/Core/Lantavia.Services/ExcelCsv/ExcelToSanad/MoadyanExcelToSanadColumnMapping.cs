@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+using ClosedXML.Excel;
+using Lantavia.Core.Enums;
+using Lantavia.Core.Models.Services.ExcelSanadTemplate;
+
+namespace Lantavia.Business.Services.ExcelCsv.ExcelToSanad
+{
+    public interface IMoadyanExcelToSanadService
+    {
+        System.Threading.Tasks.Task<List<Core.Models.DataBase.Sanad>>
+            MakeSanadFromMoadyanExcelWithProgressBarAsync(
+                string filePath,
+                MoadyanExcelToSanadColumnMapping mapping,
+                Core.Models.Excel.ExcelHesabInfo2col _hesabInfo,
+                IProgress<(int Percent, string Line1, string Line2, string Line3)> progress = null, bool isFromSales=true);
+
+    }
+}

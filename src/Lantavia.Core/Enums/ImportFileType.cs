@@ -1,0 +1,8 @@
+namespace Lantavia.Core.Enums
+{
+    public enum ImportFileType
+    {
+        Excel,
+        Csv
+    }
+}

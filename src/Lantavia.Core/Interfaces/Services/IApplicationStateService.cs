@@ -1,0 +1,13 @@
+using System.ComponentModel;
+
+namespace Lantavia.Core.Interfaces.Services
+{
+    public interface IApplicationStateService : INotifyPropertyChanged
+    {
+        int CurrentCompanyId { get; set; }
+        int CurrentFinancialYearId { get; set; }
+
+        void NotifyCurrentCompanyInfoChanged();
+        void NotifyCurrentFinancialYearInfoChanged();
+    }
+}

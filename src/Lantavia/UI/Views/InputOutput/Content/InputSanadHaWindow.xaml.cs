@@ -1,0 +1,282 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Threading;
+using Lantavia.Core.Enums;
+using Lantavia.Core.Interfaces.Data;
+using Lantavia.Core.Models.DataBase;
+using Lantavia.Core.Models.UI;
+using Lantavia.UI.Helper;
+using Lantavia.UI.Helper.CustomerMessageBox;
+
+namespace Lantavia.UI.Views.InputOutput.Content
+{
+    /// <summary>
+    /// Interaction logic for InputSanadHaWindow.xaml
+    /// </summary>
+    public partial class InputSanadHaWindow : Window, INotifyPropertyChanged
+    {
+        private readonly IUnitOfWork _unitOfWork;
+
+        public int PageSize { get; set; } = 20;
+        private int _currentPage = 1;
+        private int _totalPages;
+        private int _totalSanadCount;
+        private decimal _totalJamBedehkar;
+        private decimal _totalJamBestankar;
+        private List<Sanad> _allSanads = new();
+        private double _dialogWidth;
+        private double _dialogHeight;
+
+
+        public ObservableCollection<SanadDisplay> SanadDisplayList { get; set; } = new();
+        public ObservableCollection<SanadItemDisplay> SelectedSanadRows { get; set; } = new();
+
+
+
+
+        public InputSanadHaWindow(IUnitOfWork unitOfWork, IEnumerable<Sanad> sanadlist)
+        {
+            InitializeComponent();
+            _unitOfWork = unitOfWork;
+            _allSanads = sanadlist.ToList();
+            NextPageCommand = new RelayCommand(NextPage, CanGoNext);
+            PrevPageCommand = new RelayCommand(PrevPage, CanGoPrev);
+            SaveCommand = new AsyncRelayCommand(SaveAsync);
+            CancelCommand = new RelayCommand(CloseWindow);
+            OpenEditDialogCommand = new RelayCommand<SanadDisplay>(OpenEditDialog);
+            DeleteCommand = new RelayCommand<SanadDisplay>(DeleteSanad);
+            DataContext = this;
+            TotalPages = (int)Math.Ceiling((double)_allSanads.Count / PageSize);
+            UpdateSummary();
+            LoadPage(CurrentPage);
+
+        }
+
+        public InputSanadHaWindow()
+        {
+            InitializeComponent();
+        }
+
+        private async Task SaveAsync()
+        {
+            try
+            {
+                foreach (var sanad in _allSanads)
+                {
+                    await _unitOfWork.Sanads.AddAsync(sanad);
+                }
+
+                await _unitOfWork.CompleteAsync();
+
+                CMessageBox.Show("اسناد با موفقیت ذخیره شدند.", "موفقیت", CMessageBoxButton.OK, "I");
+                DialogResult = true;
+                this.Close();
+            }
+
+            catch (Exception ex)
+            {
+                string msg = ex.Message;
+                if (ex.InnerException != null)
+                    msg += "\n\nجزئیات بیشتر:\n" + ex.InnerException.Message;
+
+
+
+                CustomMessageBox.Show($"خطا در ذخیره سند:\n " + msg + " \n ", "خطا", "E");
+                DialogResult = false;
+                this.Close();
+            }
+        }
+
+        private void CloseWindow() // ✅ این متد برای دکمه‌ها ضروریه
+        {
+            DialogResult = false;
+            this.Close();
+        }
+
+        public ICommand NextPageCommand { get; }
+        public ICommand PrevPageCommand { get; }
+        public ICommand SaveCommand { get; }
+        public ICommand CancelCommand { get; }
+        public ICommand OpenEditDialogCommand { get; }
+        public ICommand DeleteCommand { get; }
+
+
+        public int CurrentPage
+        {
+            get => _currentPage;
+            set
+            {
+                _currentPage = value;
+                OnPropertyChanged(nameof(CurrentPage));
+            }
+        }
+
+        public int TotalPages
+        {
+            get => _totalPages;
+            set
+            {
+                _totalPages = value;
+                OnPropertyChanged(nameof(TotalPages));
+            }
+        }
+
+        public int TotalSanadCount
+        {
+            get => _totalSanadCount;
+            set
+            {
+                _totalSanadCount = value;
+                OnPropertyChanged(nameof(TotalSanadCount));
+            }
+        }
+
+        public decimal TotalJamBedehkar
+        {
+            get => _totalJamBedehkar;
+            set
+            {
+                _totalJamBedehkar = value;
+                OnPropertyChanged(nameof(TotalJamBedehkar));
+            }
+        }
+
+        public decimal TotalJamBestankar
+        {
+            get => _totalJamBestankar;
+            set
+            {
+                _totalJamBestankar = value;
+                OnPropertyChanged(nameof(TotalJamBestankar));
+            }
+        }
+
+
+        private void NextPage()
+        {
+            if (CanGoNext())
+            {
+                CurrentPage++;
+                LoadPage(CurrentPage);
+            }
+        }
+        private void PrevPage()
+        {
+            if (CanGoPrev())
+            {
+                CurrentPage--;
+                LoadPage(CurrentPage);
+            }
+        }
+        private void LoadPage(int pageNumber)
+        {
+            SanadDisplayList.Clear();
+            var pagedItems = _allSanads.Skip((pageNumber - 1) * PageSize).Take(PageSize);
+            foreach (var item in pagedItems)
+            {
+                SanadDisplayList.Add(new SanadDisplay(item));
+            }
+
+            UpdatePaginationCommands();
+        }
+
+        private bool CanGoNext() => CurrentPage < TotalPages;
+        private bool CanGoPrev() => CurrentPage > 1;
+
+        private void UpdatePaginationCommands()
+        {
+            (NextPageCommand as RelayCommand)?.RaiseCanExecuteChanged();
+            (PrevPageCommand as RelayCommand)?.RaiseCanExecuteChanged();
+        }
+
+        public double DialogWidth
+        {
+            get => _dialogWidth;
+            set
+            {
+                _dialogWidth = value;
+                OnPropertyChanged(nameof(DialogWidth));
+            }
+        }
+
+        public double DialogHeight
+        {
+            get => _dialogHeight;
+            set
+            {
+                _dialogHeight = value;
+                OnPropertyChanged(nameof(DialogHeight));
+            }
+        }
+
+
+        private void OpenEditDialog(SanadDisplay selectedsanad)
+        {
+            System.Diagnostics.Debug.WriteLine($"Debug : selectedsanad.Id ={selectedsanad?.Id}, selectedsanad.ShomareSanad ={selectedsanad?.ShomareSanad}");
+
+            if (selectedsanad == null) return;
+
+            var sanad = selectedsanad.SSanad;
+
+            if (sanad == null) return;
+
+            SelectedSanadRows.Clear();
+            foreach (var item in sanad.SanadItems)
+                SelectedSanadRows.Add(new SanadItemDisplay(item));
+
+
+            double actualWidth = this.ActualWidth;
+            double actualHeight = this.ActualHeight;
+
+            DialogWidth = Math.Max(400, actualWidth * 0.8);
+            DialogHeight = Math.Max(300, actualHeight * 0.6);
+            RootDialog.IsOpen = true;
+        }
+
+
+        private void DeleteSanad(SanadDisplay? selectedsanad)
+        {
+            if (selectedsanad == null) return;
+
+            var result = MessageBox.Show("آیا مطمئن هستید که می‌خواهید این سند را حذف کنید؟", "تأیید حذف", MessageBoxButton.YesNo, MessageBoxImage.Question);
+            if (result == MessageBoxResult.Yes)
+            {
+              var sanadtoremove = selectedsanad.SSanad;
+
+                if (sanadtoremove != null)
+                    _allSanads.Remove(sanadtoremove);
+
+                SanadDisplayList.Remove(selectedsanad);
+                UpdateSummary();
+                TotalPages = (int)Math.Ceiling((double)_allSanads.Count / PageSize);
+                if (CurrentPage > TotalPages)
+                    CurrentPage = TotalPages > 0 ? TotalPages : 1;
+
+                LoadPage(CurrentPage);
+            }
+        }
+
+        private void UpdateSummary()
+        {
+
+            TotalSanadCount = _allSanads.Count;
+            TotalJamBedehkar = _allSanads.Sum(x => x.JamBedehkar);
+            TotalJamBestankar = _allSanads.Sum(x => x.JamBestankar);
+
+
+        }
+        public event PropertyChangedEventHandler? PropertyChanged;
+
+        protected void OnPropertyChanged(string propName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propName));
+        }
+    }
+}

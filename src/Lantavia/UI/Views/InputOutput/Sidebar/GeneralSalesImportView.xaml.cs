@@ -1,0 +1,11 @@
+using System.Windows;
+using System.Windows.Controls;
+namespace Lantavia.UI.Views.InputOutput.Content;
+
+public partial class GeneralSalesImportView : UserControl
+{
+    public GeneralSalesImportView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,23 @@
+using System.Windows;
+using System.Windows.Controls;
+using Lantavia.UI.ViewModels.Help;
+
+namespace Lantavia.UI.Views.Help
+{
+    public partial class HelpView : UserControl
+    {
+        public HelpView(HelpViewModel viewModel)
+        {
+            InitializeComponent();
+            DataContext = viewModel;
+            Loaded += UorW_LoadedAsync;
+        }
+
+        private async void UorW_LoadedAsync(object sender, RoutedEventArgs e)
+        {
+            if (DataContext is HelpViewModel vm)
+            {
+            }
+        }
+    }
+}
