@@ -57,7 +57,7 @@ public class SanadListPdfDocument
 
         string[] headers = ["شماره سند", "تاریخ", "ساعت", "شرح", "جمع بدهکار", "جمع بستانکار", "اختلاف"];
         foreach (var h in headers)
-            table.AddCell(CreateCell(h, headerFont, BaseColor.LIGHT_GRAY));
+            table.AddCell(CreateCell(h, headerFont, BaseColor.LightGray));
 
         foreach (var s in _sanads)
         {
@@ -68,7 +68,7 @@ public class SanadListPdfDocument
             table.AddCell(CreateCell(s.JamBedehkar.ToString("N0"), normalFont));
             table.AddCell(CreateCell(s.JamBestankar.ToString("N0"), normalFont));
             table.AddCell(CreateCell(s.Ekhtelaf.ToString("N0"), normalFont,
-                s.Ekhtelaf != 0 ? BaseColor.PINK : BaseColor.WHITE));
+                s.Ekhtelaf != 0 ? BaseColor.Pink : BaseColor.White));
         }
 
         document.Add(table);
@@ -117,7 +117,7 @@ public class SanadListPdfDocument
             HorizontalAlignment = Element.ALIGN_CENTER,
             VerticalAlignment = Element.ALIGN_MIDDLE,
             Padding = 5,
-            BackgroundColor = background ?? BaseColor.WHITE
+            BackgroundColor = background ?? BaseColor.White
         };
         return cell;
     }

@@ -64,7 +64,7 @@ public class SanadPdfDocument
         table.SetWidths([1.2f, 1.2f, 2.1f, 1f, 2f, 0.6f]);
         string[] headers = ["ردیف", "مسیر حساب", "کد حساب", "شرح ردیف", "بدهکار", "بستانکار"];
         foreach (var h in headers)
-            table.AddCell(CreateCell(h, headerFont, BaseColor.LIGHT_GRAY));
+            table.AddCell(CreateCell(h, headerFont, BaseColor.LightGray));
 
         int row = 1;
         foreach (var item in _sanad.SanadItems)
@@ -88,7 +88,7 @@ public class SanadPdfDocument
         totalTable.AddCell(CreateCell("اختلاف", boldFont));
         totalTable.AddCell(CreateCell(_sanad.JamBedehkar.ToString("N0"), normalFont));
         totalTable.AddCell(CreateCell(_sanad.JamBestankar.ToString("N0"), normalFont));
-        totalTable.AddCell(CreateCell(_sanad.Ekhtelaf.ToString("N0"), normalFont, _sanad.Ekhtelaf != 0 ? BaseColor.PINK : BaseColor.WHITE));
+        totalTable.AddCell(CreateCell(_sanad.Ekhtelaf.ToString("N0"), normalFont, _sanad.Ekhtelaf != 0 ? BaseColor.Pink : BaseColor.White));
 
         document.Add(totalTable);
 
@@ -131,7 +131,7 @@ public class SanadPdfDocument
             HorizontalAlignment = Element.ALIGN_CENTER,
             VerticalAlignment = Element.ALIGN_MIDDLE,
             Padding = 5,
-            BackgroundColor = background ?? BaseColor.WHITE
+            BackgroundColor = background ?? BaseColor.White
         };
         return cell;
     }

@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
-using Lantavia.Core.Entities;
 
 namespace Lantavia.Business.Services
 {

@@ -8,6 +8,17 @@ namespace Lantavia.Core.Enums
         YesNo
     }
     /// <summary>
+    /// آیکن پیام‌باکس (I: اطلاعات، W: هشدار، E: خطا، S: موفقیت، Q: پرسش)
+    /// </summary>
+    public enum CMessageBoxIcon
+    {
+        I,
+        W,
+        E,
+        S,
+        Q
+    }
+    /// <summary>
     /// نتیجه پیام‌باکس
     /// </summary>
     public enum CMessageBoxResult

@@ -94,7 +94,7 @@ namespace Lantavia.UI.Helper.PdfNew
                 HorizontalAlignment = alignment,
                 VerticalAlignment = Element.ALIGN_MIDDLE,
                 Padding = padding,
-                BackgroundColor = background ?? BaseColor.WHITE,
+                BackgroundColor = background ?? BaseColor.White,
                 Border = Rectangle.BOX,
                 NoWrap = !wrap
             };

@@ -10,7 +10,7 @@ namespace Lantavia.Core.Models.pdf
         /// <summary>RTL layout of the table and header </summary>
         public bool RunDirectionRtl { get; set; } = true;
 
-        public BaseColor HeaderBackground { get; set; } = BaseColor.LIGHT_GRAY;
+        public BaseColor HeaderBackground { get; set; } = BaseColor.LightGray;
         public Font HeaderFont { get; set; }
         public Font BodyFont { get; set; }
         public Font BoldFont { get; set; }

@@ -55,7 +55,7 @@ public class TrialBalance2ColPdfDocument
         table.SetWidths([1f, 1.5f, 1.5f, 3.0f, 1f]);
         string[] headers = ["کد حساب", "عنوان حساب", "بدهکار", "بستانکار", "سطح"];
         foreach (var h in headers)
-            table.AddCell(CreateCell(h, headerFont, BaseColor.LIGHT_GRAY));
+            table.AddCell(CreateCell(h, headerFont, BaseColor.LightGray));
 
         foreach (var row in _items)
         {
@@ -115,7 +115,7 @@ public class TrialBalance2ColPdfDocument
             HorizontalAlignment = Element.ALIGN_CENTER,
             VerticalAlignment = Element.ALIGN_MIDDLE,
             Padding = 5,
-            BackgroundColor = background ?? BaseColor.WHITE
+            BackgroundColor = background ?? BaseColor.White
         };
         return cell;
     }

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.IO;
-using Lantavia.Core.Interfaces.Services.UI;
 
 namespace Lantavia.Business.Services.UI
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.EntityFrameworkCore;
 using Lantavia.Core.Enums;
 using Lantavia.Core.Interfaces.Data;
-using Lantavia.Core.Interfaces.Services.UI;
 using Lantavia.Core.Models.DataBase;
 using Lantavia.Core.Models.UI;
 using Lantavia.UI.Helper;

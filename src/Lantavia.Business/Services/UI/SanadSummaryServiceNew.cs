@@ -73,7 +73,7 @@ namespace Lantavia.Business.Services.UI
      long toDate)
         {
             return await _unitOfWork.SanadItems
-                .Query(tracking: false)
+                .Query(asNoTracking: true)
                 .AsNoTracking()
                 .Include(r => r.Sanad)
                 .Include(r => r.Hesab)
@@ -275,7 +275,7 @@ namespace Lantavia.Business.Services.UI
             int financialYearId)
         {
             return await _unitOfWork.FinancialYears
-                .Query(tracking: false)
+                .Query(asNoTracking: true)
                 .AsNoTracking()
                 .FirstOrDefaultAsync(x =>
                     x.Id == financialYearId &&

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Lantavia.Core.Models.DataBase;
-using Lantavia.Core.Models.DTOs;
 
 namespace Lantavia.Core.Interfaces.Services
 {

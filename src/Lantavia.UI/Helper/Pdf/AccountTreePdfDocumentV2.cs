@@ -81,7 +81,7 @@ namespace Lantavia.UI.Helper.Pdf
                 table.SetWidths(widths);
 
                 // ---------- سرستون ----------
-                foreach (var c in levelColumns) table.AddCell(CreateCell(c, boldFont, BaseColor.LIGHT_GRAY, align: 1));
+                foreach (var c in levelColumns) table.AddCell(CreateCell(c, boldFont, BaseColor.LightGray, align: 1));
 
                 // ---------- محتوای درخت ----------
                 foreach (var group in _groups.OrderBy(g => g.IsSystemGroup ? 0 : 1).ThenBy(g => g.Order))

@@ -63,8 +63,8 @@ namespace Lantavia.UI.Helper.Pdf
             };
             rightPara.Add(new Chunk("نام شرکت: ", HeaderFontBold));
             rightPara.Add(new Chunk(CurrentCompany.Name, HeaderFont));
-            rightPara.Add(Chunk.NEWLINE);
-            rightPara.Add(Chunk.NEWLINE);
+            rightPara.Add(Chunk.Newline);
+            rightPara.Add(Chunk.Newline);
             rightPara.Add(new Chunk("شماره اقتصادی: ", HeaderFontBold));
             rightPara.Add(new Chunk(CurrentCompany.Tins, HeaderFont));
 
@@ -100,8 +100,8 @@ namespace Lantavia.UI.Helper.Pdf
             };
             leftPara.Add(new Chunk("سال مالی: ", HeaderFontBold));
             leftPara.Add(new Chunk(CurrentFinancialYear.Title, HeaderFont));
-            leftPara.Add(Chunk.NEWLINE);
-            leftPara.Add(Chunk.NEWLINE);
+            leftPara.Add(Chunk.Newline);
+            leftPara.Add(Chunk.Newline);
             // بازه تاریخ زیر سال مالی با فونت کوچک‌تر برای اینکه برجسته‌تر نباشه
             leftPara.Add(new Chunk($"از تاریخ: {fromChar}  تا تاریخ: {toChar}", new Font(BaseF, 8, Font.NORMAL)));
 
@@ -124,7 +124,7 @@ namespace Lantavia.UI.Helper.Pdf
             // خط زیر هدر (با فاصله محدود از دو طرف)
             PdfContentByte cb = writer.DirectContent;
             cb.SetLineWidth(0.5f);
-            cb.SetColorStroke(BaseColor.BLACK);
+            cb.SetColorStroke(BaseColor.Black);
 
             float leftLimit = document.LeftMargin + 30; // فاصله از چپ
             float rightLimit = document.PageSize.Width - document.RightMargin - 30; // فاصله از راست

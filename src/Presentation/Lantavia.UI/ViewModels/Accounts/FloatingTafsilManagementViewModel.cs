@@ -1,4 +1,3 @@
-using Lantavia.Business.Services.Hesab;
 using Lantavia.Core.Models.DataBase;
 using Lantavia.Core.Enums;
 using Lantavia.Core.Interfaces.Services;

@@ -11,7 +11,6 @@ using Lantavia.Core.Enums;
 using Lantavia.Core.Models.DataBase;
 using Lantavia.Business.Services;
 using Lantavia.Core.Models.DataBase.HesabMoein;
-using Lantavia.Business.Services.Hesab;
 using Lantavia.Business.Services.UI;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.UI.Views.Accounts.SabtHesab;

@@ -67,7 +67,7 @@ namespace Lantavia.UI.Helper.Pdf.TrialBalance
                            "گردش طی دوره - بدهکار", "گردش طی دوره - بستانکار", "سطح" };
 
             foreach (var h in headers)
-                table.AddCell(CreateCell(h, headerFont, iTextSharp.text.BaseColor.LIGHT_GRAY));
+                table.AddCell(CreateCell(h, headerFont, iTextSharp.text.BaseColor.LightGray));
 
             // ✅ ردیف‌ها
             foreach (var item in _items)
@@ -145,7 +145,7 @@ namespace Lantavia.UI.Helper.Pdf.TrialBalance
                 HorizontalAlignment = Element.ALIGN_CENTER,
                 VerticalAlignment = Element.ALIGN_MIDDLE,
                 Padding = 5,
-                BackgroundColor = background ?? BaseColor.WHITE
+                BackgroundColor = background ?? BaseColor.White
             };
         }
     }

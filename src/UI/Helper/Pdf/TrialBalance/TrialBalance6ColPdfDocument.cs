@@ -77,7 +77,7 @@ namespace Lantavia.UI.Helper.Pdf.TrialBalance
             };
 
             foreach (var h in headers)
-                table.AddCell(CreateCell(h, headerFont, BaseColor.LIGHT_GRAY));
+                table.AddCell(CreateCell(h, headerFont, BaseColor.LightGray));
 
             foreach (var item in _items)
             {
@@ -159,7 +159,7 @@ namespace Lantavia.UI.Helper.Pdf.TrialBalance
                 HorizontalAlignment = Element.ALIGN_CENTER,
                 VerticalAlignment = Element.ALIGN_MIDDLE,
                 Padding = 5,
-                BackgroundColor = background ?? BaseColor.WHITE
+                BackgroundColor = background ?? BaseColor.White
             };
         }
     }

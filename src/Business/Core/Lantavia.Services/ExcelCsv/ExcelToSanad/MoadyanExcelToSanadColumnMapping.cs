@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ClosedXML.Excel;
 using Lantavia.Core.Enums;
-using Lantavia.Core.Models.Services.ExcelSanadTemplate;
 
 namespace Lantavia.Business.Services.ExcelCsv.ExcelToSanad
 {
@@ -13,7 +12,7 @@ namespace Lantavia.Business.Services.ExcelCsv.ExcelToSanad
                 string filePath,
                 MoadyanExcelToSanadColumnMapping mapping,
                 Core.Models.Excel.ExcelHesabInfo2col _hesabInfo,
-                IProgress<(int Percent, string Line1, string Line2, string Line3)> progress = null, bool isFromSales=true);
+                IProgress<(int Percent, string Message, string ItemText, string ErrorText)> progress = null, bool isFromSales=true);
 
     }
 }

@@ -1,0 +1,6 @@
+namespace Lantavia.Core.OldModel
+{
+    public interface IOldUnitOfWork : IDisposable
+    {
+    }
+}

@@ -1,0 +1,55 @@
+using Lantavia.Business.Services;
+using Lantavia.Business.Validation;
+using Lantavia.Core.Interfaces.Data;
+using Lantavia.Core.Interfaces.Services;
+using Lantavia.Core.Interfaces.Validation;
+using Lantavia.Data;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Lantavia.Tests;
+
+/// <summary>
+/// A fresh SQLite database file, migrated, with the library's services joined as AppBootstrapper joins them.
+/// </summary>
+public sealed class TestHost : IDisposable
+{
+    public string DbPath { get; } = Path.Combine(Path.GetTempPath(), $"lantavia-test-{Guid.NewGuid():N}.db");
+    public IServiceProvider Services { get; }
+    public IApplicationStateService AppState { get; } = new ApplicationStateService(0, 0);
+
+    public TestHost()
+    {
+        var services = new ServiceCollection();
+        services.AddDbContext<AppDbContext>(options => options.UseSqlite($"Data Source={DbPath}"),
+            ServiceLifetime.Transient, ServiceLifetime.Scoped);
+        services.AddTransient<IUnitOfWork, UnitOfWork>();
+        services.AddSingleton(AppState);
+        services.AddTransient<IHesabService, HesabService>();
+        services.AddTransient<IAccountGroupService, AccountGroupService>();
+        services.AddTransient<IAccountTreeService, AccountTreeService>();
+        services.AddTransient<IFinancialYearService, FinancialYearService>();
+        services.AddTransient<IMyCompanyService, MyCompanyService>();
+        services.AddTransient<ISanadService, SanadService>();
+        services.AddTransient<ISanadItemService, SanadItemService>();
+        services.AddTransient<IHesabValidator, HesabValidator>();
+        services.AddTransient<BackupService>();
+        services.AddTransient<FinancialYearValidator>();
+        services.AddTransient<MyCompanyValidator>();
+        services.AddTransient<SanadValidator>();
+        services.AddTransient<SanadItemValidator>();
+        Services = services.BuildServiceProvider();
+
+        using var context = Get<AppDbContext>();
+        context.Database.Migrate();
+    }
+
+    public T Get<T>() => Services.GetRequiredService<T>();
+
+    public void Dispose()
+    {
+        SqliteConnection.ClearAllPools();
+        File.Delete(DbPath);
+    }
+}
