@@ -10,6 +10,7 @@ using Lantavia.Core.Enums;
 using Lantavia.Core.Models.Excel;
 using Lantavia.UI.Helper;
 using Lantavia.UI.Helper.Excel;
+using CustomerMessageBox = Lantavia.UI.Helper.CustomerMessageBox;
 
 namespace Lantavia.UI.ViewModels.SanadSourceSystem.Excel.Base
 {

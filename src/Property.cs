@@ -14,9 +14,9 @@ using Lantavia.Core.Interfaces.Data;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.Core.Models.DataBase;
 using Lantavia.Core.Models.Excel;
-using Lantavia.Infrastructure.Data;
 using Lantavia.UI.Helper;
 using Lantavia.UI.Helper.Excel;
+using CustomerMessageBox = Lantavia.UI.Helper.CustomerMessageBox;
 using Lantavia.UI.ViewModels.SanadSourceSystem.Excel.Base;
 
 namespace Lantavia.UI.ViewModels.SanadSourceSystem.Excel

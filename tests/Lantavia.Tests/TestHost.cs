@@ -1,9 +1,15 @@
+using Lantavia.Business.License;
 using Lantavia.Business.Services;
+using Lantavia.Business.Services.ExcelCsv;
+using Lantavia.Business.Services.ExcelCsv.ExcelToSanad;
+using Lantavia.Business.Services.UI;
 using Lantavia.Business.Validation;
 using Lantavia.Core.Interfaces.Data;
+using Lantavia.Core.Interfaces.License;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.Core.Interfaces.Validation;
 using Lantavia.Data;
+using Lantavia.UI.ViewModels.Reports.Dafater;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -33,12 +39,22 @@ public sealed class TestHost : IDisposable
         services.AddTransient<IMyCompanyService, MyCompanyService>();
         services.AddTransient<ISanadService, SanadService>();
         services.AddTransient<ISanadItemService, SanadItemService>();
+        services.AddTransient<ILicenseService, LicenseService>();
+        services.AddTransient<IMachineInfoProvider, MachineInfoProvider>();
         services.AddTransient<IHesabValidator, HesabValidator>();
+        services.AddTransient<IExcelExportService, ExcelExportService>();
+        services.AddTransient<ISanadSummaryService, SanadSummaryService>();
+        services.AddTransient<IExcelExportTajmiService, ExcelExportTajmiService>();
+        services.AddTransient<ISanadSummaryServiceNew, SanadSummaryServiceNew>();
+        services.AddTransient<IExcelExportTajmiServiceNew, ExcelExportTajmiServiceNew>();
+        services.AddTransient<ITaxInvoiceReaderService, TaxInvoiceReaderService>();
         services.AddTransient<BackupService>();
         services.AddTransient<FinancialYearValidator>();
         services.AddTransient<MyCompanyValidator>();
         services.AddTransient<SanadValidator>();
         services.AddTransient<SanadItemValidator>();
+        services.AddSingleton<IExcelToDocumentService, ExcelToDocumentService>();
+        services.AddTransient<IMoadyanExcelToSanadService, MoadyanExcelToSanadService>();
         Services = services.BuildServiceProvider();
 
         using var context = Get<AppDbContext>();

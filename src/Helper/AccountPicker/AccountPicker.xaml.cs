@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using Lantavia.Core.Models.DataBase;
-using Lantavia.UI.Views.Report;
 
 namespace Lantavia.UI.Views.Helper.AccountPicker;
 

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using Lantavia.Core.Models.DataBase;
-using Lantavia.UI.Views.Report;
 
 namespace Lantavia.UI.Views.Helper.AccountPicker;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Lantavia.Core.Models;
 using Lantavia.Core.Models.pdf;
 using Lantavia.Core.Models.Reports;
-using Lantavia.UI.Infrastructure.Pdf;
 
 namespace Lantavia.UI.Helper.PdfNew
 {
@@ -33,8 +32,8 @@ namespace Lantavia.UI.Helper.PdfNew
                 items,
                 headerInfo,
                 columns.ToArray(),
-                summary: null,
-                settings: settings);
+                summaryTotals: null,
+                documentSettings: settings);
             builder.Build(true);
 
         }
@@ -81,8 +80,8 @@ namespace Lantavia.UI.Helper.PdfNew
                 items,
                 headerInfo,
                 columns,
-                summary: null,
-                settings: settings);
+                summaryTotals: null,
+                documentSettings: settings);
             builder.Build(true);
         }
         public static void CreateTrialBalance2ColPdf(List<Core.Models.Reports.TrialBalance6Col> items, PdfReportHeaderInfo headerInfo)
@@ -105,8 +104,8 @@ namespace Lantavia.UI.Helper.PdfNew
                 items,
                 headerInfo,
                 columns,
-                summary: summary,
-                settings: settings);
+                summaryTotals: summary,
+                documentSettings: settings);
             builder.Build(true);
         }
         public static void CreateTrialBalance4ColPdf(List<Core.Models.Reports.TrialBalance6Col> items, PdfReportHeaderInfo headerInfo)
@@ -133,8 +132,8 @@ namespace Lantavia.UI.Helper.PdfNew
                 items,
                 headerInfo,
                 columns,
-                summary: summary,
-                settings: settings);
+                summaryTotals: summary,
+                documentSettings: settings);
             builder.Build(true);
         }
 
@@ -166,8 +165,8 @@ namespace Lantavia.UI.Helper.PdfNew
                 items,
                 headerInfo,
                 columns,
-                summary: summary,
-                settings: settings);
+                summaryTotals: summary,
+                documentSettings: settings);
             builder.Build(true);
         }
 

@@ -6,7 +6,6 @@ using Lantavia.Core.Enums;
 using Lantavia.Core.Interfaces.Data;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.Core.Models.DataBase;
-using Lantavia.Core.Models.FinancialReports;
 using Lantavia.Core.OldModel;
 using Lantavia.UI.Helper;
 using System.Threading.Tasks;

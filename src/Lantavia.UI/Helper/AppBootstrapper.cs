@@ -68,7 +68,7 @@ public static class AppBootstrapper
         // ثبت ApplicationStateService به عنوان Singleton
         services.AddSingleton<IApplicationStateService>(provider =>
         {
-            return new ApplicationStateService();
+            return new ApplicationStateService(0, 0);
         });
         services.AddSingleton<ApplicationStateChecker>();
 

@@ -1,6 +1,5 @@
 using ClosedXML.Excel;
 using Microsoft.Extensions.DependencyInjection;
-using Smile.JalaliDatePicker;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Windows;

@@ -18,7 +18,6 @@ using Lantavia.UI.Helper;
 using Lantavia.UI.Helper.CustomerMessageBox;
 using Lantavia.UI.Helper.Excel;
 using Lantavia.UI.Helper.Pdf;
-using Lantavia.UI.Views.Docking;
 using Lantavia.UI.Views.Helper;
 
 namespace Lantavia.UI.ViewModels.Accounts

@@ -293,7 +293,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
 
         public async Task LoadSanadAsync(int sanadId)
         {
-            var model = await _sanadService.GetByIdAsync(sanadId, includeItems: true);
+            var model = await _sanadService.GetByIdAsync(sanadId, asNoTracking: true);
             Sanad = new SanadDisplay(model);
 
             // ابتدا جمع خام
@@ -429,7 +429,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
                 else
                 {
                     // 👇 بارگذاری سند موجود
-                    var existingSanad = await _sanadService.GetByIdAsync(Sanad.Id, includeItems: false);
+                    var existingSanad = await _sanadService.GetByIdAsync(Sanad.Id, asNoTracking: false);
                     existingSanad.ShomareSanad = Sanad.ShomareSanad;
                     existingSanad.SharhSanad = Sanad.SharhSanad;
                     existingSanad.NoeSanad = Sanad.NoeSanad;

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Lantavia.Core.Interfaces.Data;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.UI.Helper;
-using Lantavia.UI.Services;
 using Microsoft.Win32;
 using Microsoft.EntityFrameworkCore;
 using System;

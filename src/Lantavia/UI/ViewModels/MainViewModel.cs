@@ -9,7 +9,6 @@ using Lantavia.UI.Views.Backup;
 using Lantavia.UI.Views.FinancialYears;
 using Lantavia.UI.Views.Helper;
 using Lantavia.UI.Views.Help;
-using Lantavia.UI.Views.HesabTree;
 using Lantavia.UI.Views.InputOutput;
 using Lantavia.UI.Views.MainWindow;
 using Lantavia.UI.Views.MyCompanies;
@@ -391,6 +390,14 @@ namespace Lantavia.UI.ViewModels
             Content = _serviceProvider.GetRequiredService<SanadSourceSystemView>();
         }
         private void LoadAccountTree()
+        {
+
+        }
+        private void LoadCustomers()
+        {
+
+        }
+        private void LoadSuppliers()
         {
 
         }

@@ -164,8 +164,8 @@ namespace Lantavia.UI.ViewModels.SanadHa
                 hesabTitle: SelectedHesab.Title,
                 hesabFullPath: SelectedHesab.FullPath,
                 sharhRadif: SharhRadif,
-                mablaghBedehkar: MablaghBedehkar,
-                mablaghBestankar: MablaghBestankar);
+                bedehkar: MablaghBedehkar,
+                bestankar: MablaghBestankar);
 
             OnClose?.Invoke();
         }

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Lantavia.Core.Enums;
-using Lantavia.Core.Extensions;
 using Lantavia.Core.Interfaces.Data;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.Core.Models.DataBase;
@@ -227,7 +226,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
 
                 var viewModel = _serviceProvider.GetRequiredService<AddEditSanadViewModel>();
                 // مقداردهی کامل ViewModel
-                await viewModel.InitializeAsync(sanadDisplay.Id, isForCopy: true);
+                await viewModel.InitializeAsync(sanadDisplay.Id, isCopy: true);
 
                 var window = new AddEditSanadWindow(viewModel)
                 {

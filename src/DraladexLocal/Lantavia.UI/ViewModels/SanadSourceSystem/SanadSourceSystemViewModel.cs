@@ -10,7 +10,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Lantavia.Business.Services.ExcelCsv.ExcelToSanad;
 using Lantavia.Core.Enums;
 using Lantavia.Core.Interfaces.Data;
-using Lantavia.Core.Interfaces.Repositories;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.Core.Models.UI;
 using Lantavia.UI.Helper;
@@ -180,7 +179,7 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem
                 Owner = Application.Current.MainWindow
             };
             // ===== استفاده از هلپر جدید =====
-            window.CenterOnOwnerOrWorkArea();
+            WindowSizeHelper.CenterOnOwnerOrWorkArea(window);
             window.ShowDialog();
 
         }

@@ -14,7 +14,6 @@ using Lantavia.Core.Models.pdf;
 using Lantavia.Core.Models.Reports;
 using Lantavia.Core.Models.Reports.Filter;
 using Lantavia.Core.Models.UI;
-using Lantavia.Services;
 using Lantavia.UI.Helper;
 using Lantavia.UI.Helper.CustomerMessageBox;
 using Lantavia.UI.Helper.Excel;

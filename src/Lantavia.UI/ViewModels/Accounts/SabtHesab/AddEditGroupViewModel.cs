@@ -8,9 +8,7 @@ using Lantavia.Core.Enums;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.Core.Interfaces.Validation;
 using Lantavia.Core.Models.DataBase;
-using Lantavia.UI.Delegate;
 using Lantavia.UI.Helper;
-using Lantavia.UI.Resources.Culture;
 using Lantavia.UI.Views.Accounts.SabtHesab;
 
 namespace Lantavia.UI.ViewModels.Accounts.SabtHesab

@@ -13,7 +13,6 @@ using Lantavia.Core.Interfaces.Services;
 using Lantavia.UI.Helper;
 using Lantavia.UI.Helper.CustomerMessageBox;
 using Lantavia.Core.Models.DataBase;
-using Lantavia.Core.Utilities.Extensions;
 
 namespace Lantavia.UI.ViewModels.InputOutput.Content
 {

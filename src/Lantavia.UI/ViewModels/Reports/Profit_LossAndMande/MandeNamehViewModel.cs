@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Lantavia.Core.Enums;
 using Lantavia.Core.Interfaces.Data;
 using Lantavia.Core.Interfaces.Services;
-using Lantavia.Core.Interfaces.Util;
 using Lantavia.Core.Models;
 using Lantavia.Core.Models.DataBase;
 using Lantavia.Core.Models.General;

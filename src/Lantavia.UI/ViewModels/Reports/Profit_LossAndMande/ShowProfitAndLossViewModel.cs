@@ -273,7 +273,7 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
                 return false;
             }
 
-            var queryWithTracking = _unitOfWork.SanadItems.Query(trackChanges: false)
+            var queryWithTracking = _unitOfWork.SanadItems.Query(asNoTracking: true)
                 .AsNoTracking()
                 .Include(r => r.Sanad)
                 .Include(r => r.Hesab)

@@ -10,7 +10,6 @@ using Lantavia.Business.Services.ExcelCsv.ExcelToSanad;
 using Lantavia.Core.Enums;
 using Lantavia.Core.Interfaces.Data;
 using Lantavia.Core.Interfaces.Services;
-using Lantavia.Core.Models.Common;
 using Lantavia.Core.Models.DataBase;
 using Lantavia.Core.Models.Excel;
 using Lantavia.UI.Helper;
@@ -216,7 +215,7 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem.Excel
 
             return Task.FromResult(true);
         }
-        protected override async Task<List<Sanad>> CreateSanadListAsync(IProgress<(int percent, string step, string detail, string extra)>? progress)
+        protected override async Task<List<Sanad>> CreateSanadListAsync(IProgress<(int percent, string msg, string warnMsg, string errMsg)>? progress)
         {
             var mapping = new ExcelColumnMapping2col
             {

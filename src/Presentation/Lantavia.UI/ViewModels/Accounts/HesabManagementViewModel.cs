@@ -10,14 +10,10 @@ using Lantavia.UI.Helper.CustomerMessageBox;
 using Lantavia.Core.Enums;
 using Lantavia.Core.Models.DataBase;
 using Lantavia.Business.Services;
-using Lantavia.Core.Models.DataBase.HesabMoein;
 using Lantavia.Business.Services.UI;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.UI.Views.Accounts.SabtHesab;
 using Lantavia.UI.ViewModels.Accounts.SabtHesab;
-using Lantavia.Core.Models.ViewModels.JsonHesab;
-using Lantavia.Business.Services.ImportModels;
-using Lantavia.Core.Enums.HesabMoein;
 using Microsoft.Win32;
 
 namespace Lantavia.UI.ViewModels.Accounts

@@ -11,7 +11,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Lantavia.Core.Models.DataBase;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.Business.Services;
-using Lantavia.UI.Views.Accounts.HesabList;
 using Microsoft.Win32;
 
 

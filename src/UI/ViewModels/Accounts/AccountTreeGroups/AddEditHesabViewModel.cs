@@ -73,7 +73,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
                     {
                         Level = HesabLevel.Kol;
                         // ✅ اگر DefaultMahiyat = None باشه، نال کن
-                        MahiyatHesab = value.AccountGroup?.DefaultMahiyat == MahiyatHesab.None
+                        MahiyatHesab = value.AccountGroup?.DefaultMahiyat == Core.Enums.MahiyatHesab.None
                             ? (MahiyatHesab?)null
                             : value.AccountGroup?.DefaultMahiyat;
                     }
@@ -90,7 +90,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
                             catch (InvalidOperationException)
                             {
                                 var g = value.HesabRef.AccountGroupEffective;
-                                MahiyatHesab = g?.DefaultMahiyat == MahiyatHesab.None
+                                MahiyatHesab = g?.DefaultMahiyat == Core.Enums.MahiyatHesab.None
                                     ? (MahiyatHesab?)null
                                     : g?.DefaultMahiyat;
                             }
@@ -98,7 +98,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
                         else
                         {
                             // ✅ اینجا هم گارد: None → نال
-                            MahiyatHesab = value.AccountGroup?.DefaultMahiyat == MahiyatHesab.None
+                            MahiyatHesab = value.AccountGroup?.DefaultMahiyat == Core.Enums.MahiyatHesab.None
                                 ? (MahiyatHesab?)null
                                 : value.AccountGroup?.DefaultMahiyat;
                         }
@@ -117,7 +117,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
                 AccountGroup = value;
                 AccountGroupId = value?.Id;
 
-                if (value != null && value.DefaultMahiyat != MahiyatHesab.None)
+                if (value != null && value.DefaultMahiyat != Core.Enums.MahiyatHesab.None)
                 {
                     MahiyatHesab = value.DefaultMahiyat;
                 }

@@ -187,7 +187,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
             {
                 // سرویس و مدل
                 AddEditHesabviewModel = _serviceProvider.GetRequiredService<AddEditHesabViewModel>();
-                AddEditHesabviewModel.InitializeFromTree(parentNode, hesab: null);
+                AddEditHesabviewModel.InitializeFromTree(parentNode, existing: null);
                 // تنظیمات حالت ایجاد
                 AddEditHesabviewModel.FormTitle = "افزودن حساب جدید";
 
@@ -497,7 +497,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
             await _hesabService.FixAccountsAsync(
                 CompanyId,
                 FinancialYearId,
-                confirmCallback: async (msg) =>
+                askUserAsync: async (msg) =>
                 {
                     var result = CMessageBox.Show(
                         msg,

@@ -5,7 +5,6 @@ using Lantavia.Core.Interfaces.Services;
 using Lantavia.Core.Models.DataBase;
 using Lantavia.Core.Models.Excel;
 using Lantavia.Core.Models.General;
-using Lantavia.Core.Statics;
 using Lantavia.UI.Helper;
 using Lantavia.UI.Helper.CustomerMessageBox;
 using Lantavia.UI.Helper.Excel;

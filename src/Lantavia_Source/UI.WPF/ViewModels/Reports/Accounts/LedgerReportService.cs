@@ -1,9 +1,7 @@
 using System.Linq;
 using System.Windows;
 using Microsoft.EntityFrameworkCore;
-using Lantavia.Core.Enums.Reports.Accounts;
 using Lantavia.Core.Interfaces.Data;
-using Lantavia.Core.Models.Reports.Accounts;
 using Lantavia.UI.Helper.CustomerMessageBox;
 using Lantavia.UI.ViewModels.Reports.Accounts;
 using System;

@@ -10,7 +10,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Lantavia.Core.Enums;
 using Lantavia.Core.Interfaces.Data;
 using Lantavia.Core.Interfaces.Services;
-using Lantavia.Core.Interfaces.Services.Hesabdari;
 using Lantavia.Core.Models.DataBase;
 using Lantavia.Core.Models.General;
 using Lantavia.UI.Helper;
@@ -303,14 +302,14 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
         /// </summary>
         public IEnumerable<VaziatSanadEnum> SanadStatuses =>
             ((VaziatSanadEnum[])Enum.GetValues(typeof(VaziatSanadEnum)))
-            .Where(x => x != VaziatSanadEnum.Hame);
+            .Where(x => x != VaziatSanadEnum.None);
 
         /// <summary>
         /// انواع سند برای نمایش به کاربر (حذف «انتخاب نشده» = 0)
         /// </summary>
         public IEnumerable<NoeSanadEnum> SanadTypes =>
             ((NoeSanadEnum[])Enum.GetValues(typeof(NoeSanadEnum)))
-            .Where(x => x != NoeSanadEnum.Nothing);
+            .Where(x => x != NoeSanadEnum.None);
 
         // تبدیل متن به عدد
         public decimal? AmountFrom =>

@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Input;
+
+namespace Lantavia.UI.Helper.CustomerMessageBox
+{
+    /// <summary>
+    /// پیام «برنامه را با دسترسی مدیر سیستم اجرا کنید»
+    /// </summary>
+    public partial class MessageBoxAdmistratorError : Window
+    {
+        public MessageBoxAdmistratorError()
+        {
+            InitializeComponent();
+
+            if (Application.Current?.MainWindow is { IsLoaded: true } main && main != this)
+                Owner = main;
+            else
+                WindowStartupLocation = WindowStartupLocation.CenterScreen;
+
+            PreviewKeyDown += (_, e) =>
+            {
+                if (e.Key == Key.Escape) { e.Handled = true; Close(); }
+            };
+        }
+
+        private void OkButton_Click(object sender, RoutedEventArgs e) => Close();
+    }
+}

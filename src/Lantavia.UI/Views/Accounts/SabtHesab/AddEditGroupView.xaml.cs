@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace Lantavia.UI.Views.Accounts.SabtHesab;
+
+public partial class AddEditGroupView : UserControl
+{
+    public AddEditGroupView()
+    {
+        InitializeComponent();
+    }
+}
