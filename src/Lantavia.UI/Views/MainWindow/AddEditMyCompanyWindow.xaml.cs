@@ -35,12 +35,12 @@ namespace Lantavia.UI.Views.MainWindow
             // ایجاد مدل با مقادیر پیش‌فرض
             Company = new MyCompany();
 
-            // تنظیم DataContext برای binding
-            this.DataContext = this;
-
             // مقداردهی کامندها
             OkCommand = new RelayCommand(Save);
             CancelCommand = new RelayCommand(close);
+
+            // تنظیم DataContext برای binding
+            this.DataContext = this;
 
             // بارگذاری اطلاعات ذخیره‌شده
             LoadCompany();

@@ -226,6 +226,7 @@ namespace Lantavia.UI.ViewModels
                 {
                     return;
                 }
+                _appState.CurrentCompanyId = companywindow.SelectedCompany.Id;
             }
 
             if (await _stateChecker.EnsureExitAnyFinancialYearAsync() == false)
@@ -327,6 +328,7 @@ namespace Lantavia.UI.ViewModels
                 {
                     return;
                 }
+                _appState.CurrentCompanyId = companywindow.SelectedCompany.Id;
             }
             Content = _serviceProvider.GetRequiredService<FinancialYearManagementView>();
         }
@@ -347,6 +349,7 @@ namespace Lantavia.UI.ViewModels
                 {
                     return;
                 }
+                _appState.CurrentCompanyId = companywindow.SelectedCompany.Id;
             }
             
             if (await _stateChecker.EnsureExitAnyFinancialYearAsync() == false)
@@ -364,6 +367,7 @@ namespace Lantavia.UI.ViewModels
                 {
                     return;
                 }
+                _appState.CurrentFinancialYearId = financialYearwindow.SelectedFinancialYear.Id;
             }
             Content = _serviceProvider.GetRequiredService<HesabManagementView>();
         }
@@ -480,6 +484,7 @@ namespace Lantavia.UI.ViewModels
                 {
                     return false;
                 }
+                _appState.CurrentCompanyId = companyWindow.SelectedCompany.Id;
             }
             if (await _stateChecker.EnsureExitAnyFinancialYearAsync() == false)
             {
@@ -496,6 +501,7 @@ namespace Lantavia.UI.ViewModels
                 {
                     return false;
                 }
+                _appState.CurrentFinancialYearId = financialYearWindow.SelectedFinancialYear.Id;
             }
             if (await _stateChecker.EnsureExitAnyHesabTreeAsync() == false)
             {
@@ -521,6 +527,7 @@ namespace Lantavia.UI.ViewModels
                 {
                     return false;
                 }
+                _appState.CurrentCompanyId = companyWindow.SelectedCompany.Id;
             }
 
             return true;

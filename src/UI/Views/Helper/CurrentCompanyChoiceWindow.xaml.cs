@@ -19,7 +19,7 @@ namespace Lantavia.UI.Views.Helper
     /// <summary>
     /// Interaction logic for CurrentCompanyChoiceWindow.xaml
     /// </summary>
-    public partial class CurrentCompanyChoiceWindow : Window
+    public partial class CurrentCompanyChoiceWindow : Window, INotifyPropertyChanged
     {
         private readonly IApplicationStateService _appState;
         private readonly IFinancialYearService _financialYearService;
@@ -131,6 +131,7 @@ namespace Lantavia.UI.Views.Helper
             Companies = new ObservableCollection<MyCompanyDisplay>(_companyList);
             FilteredCompanies = CollectionViewSource.GetDefaultView(Companies);
             FilteredCompanies.Filter = FilterCompanies;
+            OnPropertyChanged(nameof(FilteredCompanies));
 
         }
 

@@ -19,7 +19,7 @@ namespace Lantavia.UI.Views.Helper
     /// <summary>
     /// Interaction logic for CurrentFinancialYearChoiceWindow.xaml
     /// </summary>
-    public partial class CurrentFinancialYearChoiceWindow : Window
+    public partial class CurrentFinancialYearChoiceWindow : Window, INotifyPropertyChanged
     {
         private readonly IApplicationStateService _appState;
         private readonly IFinancialYearService _financialYearService;
@@ -131,6 +131,7 @@ namespace Lantavia.UI.Views.Helper
             FinancialYears = new ObservableCollection<FinancialYearDisplay>(_financialYearList);
             FilteredFinancialYears = CollectionViewSource.GetDefaultView(FinancialYears);
             FilteredFinancialYears.Filter = FilterFinancialYears;
+            OnPropertyChanged(nameof(FilteredFinancialYears));
 
         }
 
@@ -141,6 +142,7 @@ namespace Lantavia.UI.Views.Helper
             FinancialYears = new ObservableCollection<FinancialYearDisplay>(_financialYearList);
             FilteredFinancialYears = CollectionViewSource.GetDefaultView(FinancialYears);
             FilteredFinancialYears.Filter = FilterFinancialYears;
+            OnPropertyChanged(nameof(FilteredFinancialYears));
 
 
         }
