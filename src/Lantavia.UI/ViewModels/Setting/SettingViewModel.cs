@@ -187,7 +187,8 @@ namespace Lantavia.UI.ViewModels.Setting
         {
             try
             {
-                string dbFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LantaviaDatabase.db");
+                // همان فایلی که برنامه باز می‌کند (AppBootstrapper: Data Source=LantaviaDatabase2.db)
+                string dbFilePath = Path.GetFullPath("LantaviaDatabase2.db");
 
                 if (!File.Exists(dbFilePath))
                 {
@@ -205,6 +206,8 @@ namespace Lantavia.UI.ViewModels.Setting
                 if (saveFileDialog.ShowDialog() == true)
                 {
                     string targetPath = saveFileDialog.FileName;
+                    // بستن اتصال‌های آزاد تا تغییرات فایل WAL در خود فایل دیتابیس نوشته شود
+                    Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
                     File.Copy(dbFilePath, targetPath, overwrite: true);
 
                     MessageBox.Show($"نسخه پشتیبان با موفقیت ایجاد شد:\n{targetPath}", "Backup موفق", MessageBoxButton.OK,
@@ -250,7 +253,6 @@ namespace Lantavia.UI.ViewModels.Setting
                     .ToListAsync();
                 if (!invalidItems.Any())
                 {
-                    MessageBox.Show("2");
                     InvalidSanadItemsResult = "✅ هیچ سند اشتباهی یافت نشد.";
                     return;
                 }
