@@ -74,7 +74,7 @@ namespace Lantavia.Business.Services.UI
         {
             return await _unitOfWork.SanadItems
                 .Query(asNoTracking: true)
-                .AsNoTracking()
+                .AsNoTrackingWithIdentityResolution()
                 .Include(r => r.Sanad)
                 .Include(r => r.Hesab)
                     .ThenInclude(h => h.ParentAccount)
