@@ -126,7 +126,7 @@ public class DafaterTests : IDisposable
         Assert.Equal(Header, lines[0]);
         Assert.Equal(expected.Select(r => string.Join(",", r.Select(v => v.Contains(',') ? $"\"{v}\"" : v))), lines.Skip(1));
 
-        var xlsxPath = await host.Get<IExcelExportService>().ExportToExcelAsync(Path.Combine(_folder, "dafater.xlsx"), books.CompanyId, books.YearId, books.From, to);
+        var xlsxPath = await service.ExportToExcelAsync(Path.Combine(_folder, "dafater.xlsx"), books.CompanyId, books.YearId, books.From, to);
 
         Assert.Equal(Path.Combine(_folder, "dafater_EndDate_14030231.xlsx"), xlsxPath);
         var sheet = ReadSheet(xlsxPath);

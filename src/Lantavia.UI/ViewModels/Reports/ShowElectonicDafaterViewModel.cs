@@ -165,6 +165,7 @@ namespace Lantavia.UI.ViewModels.Reports
                 OnPropertyChanged(nameof(TotalPages));
                 OnPropertyChanged(nameof(TotalAllBedehkar));
                 OnPropertyChanged(nameof(TotalAllBestankar));
+                UpdatePaginationCommands();
             }
             catch (Exception ex)
             {
