@@ -49,6 +49,7 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem.Excel
             : base(unitOfWork, appState, financialYearService, companyService)
         {
             _exceltoSanadService = exceltoSanadService;
+            IsForSales = true;
         }
         #endregion
 

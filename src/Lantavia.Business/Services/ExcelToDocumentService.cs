@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Lantavia.Business.Services.ExcelCsv;
 using Lantavia.Core.Enums;
 using Lantavia.Core.Interfaces.Data;
 using Lantavia.Core.Interfaces.Services;
@@ -343,7 +344,9 @@ namespace Lantavia.Business.Services
             progress?.Report((0, "در حال بارگذاری از اکسل...", null, null));
             await Task.Yield();
 
-            var excelRows = ReadExcelService.ReadExcelFile2colWithProgressBar(filePath, mapping, true, progress);
+            var excelRows = _hesabInfo.FileType == ImportFileType.Csv
+                ? CsvService.ReadCsvFile2colWithProgressBar(filePath, mapping, progress)
+                : ReadExcelService.ReadExcelFile2colWithProgressBar(filePath, mapping, true, progress);
 
             if (excelRows == null || !excelRows.Any())
             {

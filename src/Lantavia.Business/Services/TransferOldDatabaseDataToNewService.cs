@@ -254,6 +254,7 @@ namespace Lantavia.Business.Services
                     }
                     catch (DbUpdateException ex) when (ex.InnerException?.Message.Contains("UNIQUE constraint failed") == true)
                     {
+                        sanadRepo.Remove(newSanad); // سند ناموفق از ردیابی خارج شود تا در ذخیره‌های بعدی دوباره درج نشود
                         bool continueMigration = false;
                         System.Windows.Application.Current.Dispatcher.Invoke(() =>
                         {

@@ -105,6 +105,7 @@ public static class AppBootstrapper
 
         services.AddSingleton<ITransferOldDatabaseDataToNewService, TransferOldDatabaseDataToNewService>();
         services.AddSingleton<IExcelToDocumentService, ExcelToDocumentService>();
+        services.AddTransient<Lantavia.Business.Services.ExcelCsv.ExcelToSanad.IMoadyanExcelToSanadService, Lantavia.Business.Services.ExcelCsv.ExcelToSanad.MoadyanExcelToSanadService>();
 
 
 

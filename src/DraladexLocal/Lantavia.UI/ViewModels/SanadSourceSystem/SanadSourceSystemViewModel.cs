@@ -139,6 +139,10 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem
                     OpenManualSanadWindow();
                     break;
 
+                case SanadSourceSystemEnum.Excel:
+                    OpenExcelSanadWindow();
+                    break;
+
                 case SanadSourceSystemEnum.Sales:
                     OpenForoshSanadWindow();
                     break;
@@ -183,6 +187,37 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem
             window.ShowDialog();
 
         }
+        private void OpenExcelSanadWindow()
+        {
+            var viewModel = _serviceProvider.GetRequiredService<ExcelSanadViewModel>();
+            viewModel.SetOnSelected(source => OpenExcelSourceWindow(source, viewModel.ExcelSourceOptions.First(o => o.SourceType == source).DisplayName));
+            ShowOwnedWindow(_serviceProvider.GetRequiredService<ExcelSanadView>(), viewModel, "ورود اسناد از فایل اکسل");
+        }
+
+        private Task OpenExcelSourceWindow(ExcelSanadSourceEnum source, string title) => source switch
+        {
+            ExcelSanadSourceEnum.MoadianSales => OpenExcelSourceWindow<MoadianSalesExcelView, MoadianSalesExcelViewModel>(vm => vm.Initialize(), title),
+            ExcelSanadSourceEnum.MoadianPurchase => OpenExcelSourceWindow<MoadianBuyExcelView, MoadianBuyExcelViewModel>(vm => vm.Initialize(), title),
+            ExcelSanadSourceEnum.BankSales => OpenExcelSourceWindow<BankSalesExcelView, BankSalesExcelViewModel>(vm => vm.Initialize(), title),
+            ExcelSanadSourceEnum.BankPurchase => OpenExcelSourceWindow<BankBuyExcelView, BankBuyExcelViewModel>(vm => vm.Initialize(), title),
+            _ => OpenExcelSourceWindow<OtherSoftWareExcelView, OtherSoftWareExcelViewModel>(vm => vm.Initialize(), title),
+        };
+
+        private async Task OpenExcelSourceWindow<TView, TViewModel>(Func<TViewModel, Task> initialize, string title) where TView : FrameworkElement
+        {
+            var viewModel = _serviceProvider.GetRequiredService<TViewModel>();
+            await initialize(viewModel);
+            ShowOwnedWindow(_serviceProvider.GetRequiredService<TView>(), viewModel, title);
+        }
+
+        private static void ShowOwnedWindow(FrameworkElement view, object viewModel, string title)
+        {
+            view.DataContext = viewModel;
+            var window = new Window { Title = title, Content = view, Owner = Application.Current.MainWindow, FlowDirection = FlowDirection.RightToLeft };
+            WindowSizeHelper.CenterOnOwnerOrWorkArea(window);
+            window.ShowDialog();
+        }
+
         private void OpenForoshSanadWindow()
         {
         }

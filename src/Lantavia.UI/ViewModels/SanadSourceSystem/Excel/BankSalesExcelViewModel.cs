@@ -43,6 +43,7 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem.Excel
         }
         public BankSalesExcelViewModel(IUnitOfWork unitOfWork, IApplicationStateService appState, IFinancialYearService financialYearService, IMyCompanyService companyService) : base(unitOfWork, appState, financialYearService, companyService)
         {
+            IsForSales = true;
         }
 
         #endregion

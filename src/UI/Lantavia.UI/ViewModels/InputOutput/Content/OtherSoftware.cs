@@ -279,7 +279,7 @@ namespace Lantavia.UI.ViewModels.InputOutput.Content
         {
             if (string.IsNullOrWhiteSpace(ExcelFilePath))
             {
-                CMessageBox.Show("ابتدا مسیر دیتابیس قدیم را انتخاب کنید.", "", CMessageBoxButton.OK, "I");
+                CMessageBox.Show("ابتدا مسیر فایل اکسل را انتخاب کنید.", "", CMessageBoxButton.OK, "I");
                 return;
             }
 
