@@ -163,12 +163,12 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
             viewModel.CurrentFinancialYear = CurrentFinancialYear;
             viewModel.IncludeClosingSanad = IncludeClosingSanad;
             
+            await viewModel.InitializeAsync(StartDateUnixMs, EndDateUnixMs);
+
             var window = new MandeNamehWindow
             {
                 DataContext = viewModel
             };
-
-            await viewModel.InitializeAsync(StartDateUnixMs, EndDateUnixMs);
 
             // تنظیمات پنجره
             window.Owner = Application.Current.MainWindow;
