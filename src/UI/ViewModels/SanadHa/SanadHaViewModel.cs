@@ -482,26 +482,18 @@ namespace Lantavia.UI.ViewModels.SanadHa
                 // فیلتر شماره ردیف بدهکار
                 if (CurrentFilter.FromRowMablaghBedehkar.HasValue)
                     sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems
-                        .Where(i => i.MablaghBedehkar > 0)
-                        .Select((item, index) => index + 1)
-                        .Any(row => row >= CurrentFilter.FromRowMablaghBedehkar.Value));
+                        .Count(i => i.MablaghBedehkar > 0) >= Math.Max(CurrentFilter.FromRowMablaghBedehkar.Value, 1));
                 if (CurrentFilter.ToRowMablaghBedehkar.HasValue)
-                    sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems
-                        .Where(i => i.MablaghBedehkar > 0)
-                        .Select((item, index) => index + 1)
-                        .Any(row => row <= CurrentFilter.ToRowMablaghBedehkar.Value));
+                    sanadHaQuery = sanadHaQuery.Where(s => CurrentFilter.ToRowMablaghBedehkar.Value >= 1 && s.SanadItems
+                        .Any(i => i.MablaghBedehkar > 0));
 
                 // فیلتر شماره ردیف بستانکار
                 if (CurrentFilter.FromRowMablaghBestankar.HasValue)
                     sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems
-                        .Where(i => i.MablaghBestankar > 0)
-                        .Select((item, index) => index + 1)
-                        .Any(row => row >= CurrentFilter.FromRowMablaghBestankar.Value));
+                        .Count(i => i.MablaghBestankar > 0) >= Math.Max(CurrentFilter.FromRowMablaghBestankar.Value, 1));
                 if (CurrentFilter.ToRowMablaghBestankar.HasValue)
-                    sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems
-                        .Where(i => i.MablaghBestankar > 0)
-                        .Select((item, index) => index + 1)
-                        .Any(row => row <= CurrentFilter.ToRowMablaghBestankar.Value));
+                    sanadHaQuery = sanadHaQuery.Where(s => CurrentFilter.ToRowMablaghBestankar.Value >= 1 && s.SanadItems
+                        .Any(i => i.MablaghBestankar > 0));
             }
             return sanadHaQuery;
         }
