@@ -23,7 +23,7 @@ namespace Lantavia.Business.Builder
                     appState.CurrentCompanyId,
                     appState.CurrentFinancialYearId,
                     true,
-                    true)).ToList();
+                    false)).ToList();
 
             return Build(groups);
         }
@@ -135,7 +135,7 @@ namespace Lantavia.Business.Builder
             IApplicationStateService _appState)
        {           
             var groups = (await _accountGroupService
-                .GetAllWithAddSystemGroupsAsync(_appState.CurrentCompanyId, _appState.CurrentFinancialYearId, true, true)).ToList();
+                .GetAllWithAddSystemGroupsAsync(_appState.CurrentCompanyId, _appState.CurrentFinancialYearId, true, false)).ToList();
 
             var result = new List<AccountTreeFlat>();
 

@@ -55,7 +55,7 @@ namespace Lantavia.Business.Services
 
                 // Detect existing system groups to avoid duplicates
                 var existingSystemGroups = await _unitOfWork.AccountGroups.Query(false)
-                    .Where(g => g.IsSystemGroup)
+                    .Where(g => g.SystemType != null)
                     .ToListAsync();
 
                 foreach (var root in treeItems)

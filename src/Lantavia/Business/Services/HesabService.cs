@@ -101,6 +101,8 @@ namespace Lantavia.Business.Services
             original.ParentId = hesab.ParentId;
             original.Level = hesab.Level;
             original.CanPost = hesab.CanPost;
+            original.IsActive = hesab.IsActive;
+            original.TafsilFloatingRequirement = hesab.TafsilFloatingRequirement;
             original.Mahiyat = hesab.Mahiyat;
             original.AccountGroupId = hesab.AccountGroupId;
             original.FullPath = hesab.FullPath;
