@@ -172,7 +172,7 @@ namespace Lantavia.UI.ViewModels.Accounts
             }
         }
 
-        public void ExportCurrentTreeAsTemplate()
+        public async void ExportCurrentTreeAsTemplate()
         {
             try
             {
@@ -188,7 +188,7 @@ namespace Lantavia.UI.ViewModels.Accounts
                 var folderPath = Path.GetDirectoryName(sfd.FileName);
                 var fileName = Path.GetFileName(sfd.FileName);
 
-                _accountTreeService.SaveTemplateAsync(folderPath, fileName, TreeItems);
+                await _accountTreeService.SaveTemplateAsync(folderPath, fileName, TreeItems);
 
                 MessageBox.Show("✅ قالب درخت حساب‌ها با موفقیت ذخیره شد.", "موفقیت", MessageBoxButton.OK, MessageBoxImage.Information);
             }
@@ -333,7 +333,7 @@ namespace Lantavia.UI.ViewModels.Accounts
                 financialYearWindow.TitleText = "انتخاب سال مالی مقصد";
                 financialYearWindow.SubTitleText = "سال مالی‌ای را انتخاب کنید که درخت حساب در آن ایجاد و ذخیره می‌شود.";
 
-                await financialYearWindow.InitializeAsync();
+                await financialYearWindow.InitializeAsync(selectedTargetCompany.Id);
 
                 if (financialYearWindow.ShowDialog() == true)
                 {

@@ -69,7 +69,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
 
                 if (value != null)
                 {
-                    if (value.IsRootGroup)
+                    if (value.IsRootGroup || value.HesabRef == null)
                     {
                         Level = HesabLevel.Kol;
                         // ✅ اگر DefaultMahiyat = None باشه، نال کن
