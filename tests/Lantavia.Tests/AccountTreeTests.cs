@@ -224,16 +224,7 @@ public class AccountTreeTests
 
     private static async Task<(int companyId, int yearId)> AddCompanyAsync(TestHost host, string name, string tins)
     {
-        var company = new MyCompany { Name = name, Tins = tins };
-        await host.Get<IMyCompanyService>().AddAsync(company);
-        var year = new FinancialYear
-        {
-            Title = "سال 1403",
-            CompanyId = company.Id,
-            StartDateUnix = DateConverter.ConvertPersianDateToUnixMilliseconds(1403, 1, 1, 0, 0, 0),
-            EndDateUnix = DateConverter.ConvertPersianDateToUnixMilliseconds(1403, 12, 30, 23, 59, 59)
-        };
-        await host.Get<IFinancialYearService>().AddAsync(year);
+        var (company, year) = await host.AddCompanyWithYearAsync(name, tins);
         return (company.Id, year.Id);
     }
 

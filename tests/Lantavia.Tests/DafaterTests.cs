@@ -27,16 +27,7 @@ public class DafaterTests : IDisposable
     /// <summary>A company, its year 1403 and the accounts: Kol 1 (Moein 101, Moein 102 with Tafsili 10201), Kol 2 (Moein 201).</summary>
     private static async Task<Books> MakeBooksAsync(TestHost host)
     {
-        var company = new MyCompany { Name = "شرکت دفاتر", Tins = "10101010" };
-        await host.Get<IMyCompanyService>().AddAsync(company);
-        var year = new FinancialYear
-        {
-            Title = "سال 1403",
-            CompanyId = company.Id,
-            StartDateUnix = DateConverter.ConvertPersianDateToUnixMilliseconds(1403, 1, 1, 0, 0, 0),
-            EndDateUnix = DateConverter.ConvertPersianDateToUnixMilliseconds(1403, 12, 30, 23, 59, 59)
-        };
-        await host.Get<IFinancialYearService>().AddAsync(year);
+        var (company, year) = await host.AddCompanyWithYearAsync("شرکت دفاتر", "10101010");
         host.AppState.CurrentCompanyId = company.Id;
         host.AppState.CurrentFinancialYearId = year.Id;
 

@@ -162,16 +162,7 @@ public class ImportTests : IDisposable
     /// <summary>A company with the year 1403 made current, with a Kol account and postable customer/supplier/VAT/sales/purchase accounts.</summary>
     private static async Task<(FinancialYear year, Dictionary<string, Hesab> accounts)> MakeCompanyAsync(TestHost host)
     {
-        var company = new MyCompany { Name = "شرکت واردات", Tins = "10101010101" };
-        await host.Get<IMyCompanyService>().AddAsync(company);
-        var year = new FinancialYear
-        {
-            Title = "1403",
-            CompanyId = company.Id,
-            StartDateUnix = DateConverter.ConvertPersianDateToUnixMilliseconds(1403, 1, 1, 0, 0, 0),
-            EndDateUnix = DateConverter.ConvertPersianDateToUnixMilliseconds(1403, 12, 30, 23, 59, 59)
-        };
-        await host.Get<IFinancialYearService>().AddAsync(year);
+        var (company, year) = await host.AddCompanyWithYearAsync("شرکت واردات", "10101010101", "1403");
         host.AppState.CurrentCompanyId = company.Id;
         host.AppState.CurrentFinancialYearId = year.Id;
 

@@ -18,16 +18,7 @@ public class SanadTests
     /// <summary>A company, its year 1403 and a Kol account with a postable Moein and, under a second Moein, a postable Tafsili.</summary>
     private static async Task<Books> MakeBooksAsync(TestHost host)
     {
-        var company = new MyCompany { Name = "شرکت نمونه", Tins = "10101010" };
-        await host.Get<IMyCompanyService>().AddAsync(company);
-        var year = new FinancialYear
-        {
-            Title = "سال 1403",
-            CompanyId = company.Id,
-            StartDateUnix = DateConverter.ConvertPersianDateToUnixMilliseconds(1403, 1, 1, 0, 0, 0),
-            EndDateUnix = DateConverter.ConvertPersianDateToUnixMilliseconds(1403, 12, 30, 23, 59, 59)
-        };
-        await host.Get<IFinancialYearService>().AddAsync(year);
+        var (company, year) = await host.AddCompanyWithYearAsync("شرکت نمونه", "10101010");
         host.AppState.CurrentCompanyId = company.Id;
         host.AppState.CurrentFinancialYearId = year.Id;
 

@@ -8,7 +8,9 @@ using Lantavia.Core.Interfaces.Data;
 using Lantavia.Core.Interfaces.License;
 using Lantavia.Core.Interfaces.Services;
 using Lantavia.Core.Interfaces.Validation;
+using Lantavia.Core.Models.DataBase;
 using Lantavia.Data;
+using Lantavia.UI.Helper;
 using Lantavia.UI.ViewModels.Reports.Dafater;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
@@ -62,6 +64,22 @@ public sealed class TestHost : IDisposable
     }
 
     public T Get<T>() => Services.GetRequiredService<T>();
+
+    /// <summary>A company and its financial year 1403, added through the services.</summary>
+    public async Task<(MyCompany company, FinancialYear year)> AddCompanyWithYearAsync(string name, string tins, string yearTitle = "سال 1403")
+    {
+        var company = new MyCompany { Name = name, Tins = tins };
+        await Get<IMyCompanyService>().AddAsync(company);
+        var year = new FinancialYear
+        {
+            Title = yearTitle,
+            CompanyId = company.Id,
+            StartDateUnix = DateConverter.ConvertPersianDateToUnixMilliseconds(1403, 1, 1, 0, 0, 0),
+            EndDateUnix = DateConverter.ConvertPersianDateToUnixMilliseconds(1403, 12, 30, 23, 59, 59)
+        };
+        await Get<IFinancialYearService>().AddAsync(year);
+        return (company, year);
+    }
 
     public void Dispose()
     {
