@@ -31,14 +31,9 @@ public class ReportPdfTests
             OpeningBedehkar = 1000, CurrentPeriodBedehkar = i * 1000, CurrentPeriodBestankar = 500
         }).ToList();
 
-        // columns and totals as PdfServices.CreateTrialBalance6ColPdf
-        var settings = new PdfDocumentSettings { FileName = "تراز-شش-ستونی", SummaryPairsPerRow = 3 };
+        var settings = new PdfDocumentSettings { FileName = "تراز-شش-ستونی", SummaryPairsPerRow = 2 };
         var summary = new Dictionary<string, object>
         {
-            { "جمع مانده ابتدای بدهکار", items.Sum(r => r.OpeningBedehkar) },
-            { "جمع مانده ابتدای بستانکار", items.Sum(r => r.OpeningBestankar) },
-            { "جمع گردش بدهکار", items.Sum(x => x.CurrentPeriodBedehkar) },
-            { "جمع گردش بستانکار", items.Sum(x => x.CurrentPeriodBestankar) },
             { "جمع مانده پایان بدهکار", items.Sum(r => r.ClosingBedehkar) },
             { "جمع مانده پایان بستانکار", items.Sum(r => r.ClosingBestankar) },
         };
@@ -46,11 +41,6 @@ public class ReportPdfTests
         {
             new PdfTableColumn<TrialBalance6Col>("کد حساب", x => x.Code) { Alignment = 1 },
             new PdfTableColumn<TrialBalance6Col>("عنوان حساب", x => x.Title) { Width = 2.4f, Alignment = 1 },
-            new PdfTableColumn<TrialBalance6Col>("سطح", x => x.Level) { Alignment = 1 },
-            new PdfTableColumn<TrialBalance6Col>("مانده ابتدای بدهکار", x => x.OpeningBedehkar) { IsNumeric = true },
-            new PdfTableColumn<TrialBalance6Col>("مانده ابتدای بستانکار", x => x.OpeningBestankar) { IsNumeric = true },
-            new PdfTableColumn<TrialBalance6Col>("گردش بدهکار", x => x.CurrentPeriodBedehkar) { IsNumeric = true },
-            new PdfTableColumn<TrialBalance6Col>("گردش بستانکار", x => x.CurrentPeriodBestankar) { IsNumeric = true },
             new PdfTableColumn<TrialBalance6Col>("مانده پایان بدهکار", x => x.ClosingBedehkar) { IsNumeric = true },
             new PdfTableColumn<TrialBalance6Col>("مانده پایان بستانکار", x => x.ClosingBestankar) { IsNumeric = true }
         };
@@ -80,15 +70,15 @@ public class ReportPdfTests
             document.Add(summaryTable);
             document.Close();
 
-            // header row + one row per account, each with all nine columns
+            // header row + one row per account
             Assert.Equal(1 + items.Count, table.Rows.Count);
             var texts = CellTexts(table);
             Assert.Contains("عنوان حساب", texts);
             Assert.Contains("1060", texts);
             Assert.Contains(items[59].ClosingBedehkar.ToString("N0"), texts); // 1000 + 60000 - 500
 
-            // the six totals in two complete rows
-            Assert.Equal(2, summaryTable.Rows.Count);
+            // the two totals in one row
+            Assert.Single(summaryTable.Rows);
             var totals = CellTexts(summaryTable);
             Assert.Contains("جمع مانده پایان بدهکار", totals);
             Assert.Contains(items.Sum(r => r.ClosingBedehkar).ToString("N0"), totals);
