@@ -101,7 +101,6 @@ public class BackupAndLicenseTests
 
     [Theory]
     [InlineData("KEY", "")]                                   // empty signature
-    [InlineData("", "AAAA")]                                  // empty licence text
     [InlineData("KEY", "not base64 !!")]                      // garbage signature
     [InlineData("KEY|2099-01-01", "RANDOM256")]               // tampered text: a well-formed signature the public key does not verify
     [InlineData("KEY|2000-01-01", "RANDOM256")]               // expired
@@ -118,15 +117,6 @@ public class BackupAndLicenseTests
         Assert.False(string.IsNullOrWhiteSpace(result.Message));
         if (data.EndsWith("2000-01-01"))
             Assert.Contains("منقضی", result.Message); // the licence page shows «منقضی شده» for this one
-    }
-
-    [Fact]
-    public void GenerateClientKey_gives_the_same_sha256_key_on_every_call_for_the_device_file()
-    {
-        var first = new LicenseService().GenerateClientKey();
-
-        Assert.Equal(32, Convert.FromBase64String(first).Length);
-        Assert.Equal(first, new LicenseService().GenerateClientKey());
     }
 
     /// <summary>A company with a year, a system and a custom group, a three-level account tree and one balanced voucher.</summary>

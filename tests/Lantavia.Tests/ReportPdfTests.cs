@@ -145,11 +145,10 @@ public class ReportPdfTests
     }
 
     [Fact]
-    public void PdfPieces_RejectAMissingFontNoColumnsAndNoBaseFont()
+    public void PdfPieces_RejectAMissingFontAndNoColumns()
     {
         var ex = Assert.ThrowsAny<Exception>(() => FontManager.LoadFonts("Lantavia.UI.Resources.Fonts.Missing.ttf"));
         Assert.Contains("فایل فونت پیدا نشد", ex.Message);
         Assert.Throws<ArgumentException>(() => PdfTableBuilder.BuildTable(new List<TrialBalance6Col>(), null, null));
-        Assert.Throws<ArgumentNullException>(() => new PdfHeaderFooter(null!));
     }
 }

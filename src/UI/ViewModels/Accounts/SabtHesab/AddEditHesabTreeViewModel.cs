@@ -464,8 +464,6 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
                 {
                     if (result == true)
                     {
-                        try
-                        {
                         var newGroup = AddEditGroupviewModel.ToModel();
                         int newId = await _accountGroupService.CreateAsync(newGroup, "Admin");
                         var gNode = new HesabTreeItem
@@ -480,11 +478,6 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
 
                         CMessageBox.Show($"گروه '{newGroup.Name}' ایجاد شد.",
                             "موفق", CMessageBoxButton.OK, "S");
-                        }
-                        catch (Exception ex)
-                        {
-                            CMessageBox.Show(ex.Message, "خطا در ذخیره گروه", CMessageBoxButton.OK, "E");
-                        }
                     }
                     IsDialogOpen = false;
                     CurrentDialogContent = null;
@@ -501,8 +494,6 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
 
         public async Task CheckAccountsAsync()
         {
-            try
-            {
             await _hesabService.FixAccountsAsync(
                 CompanyId,
                 FinancialYearId,
@@ -518,12 +509,6 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
                     return result == CMessageBoxResult.Yes;
                 }
             );
-            }
-            catch (Exception ex)
-            {
-                CMessageBox.Show(ex.Message, "خطا در بررسی درخت حساب‌ها", CMessageBoxButton.OK, "E");
-                return;
-            }
 
             CMessageBox.Show(
                 "بررسی و اصلاح درخت حساب‌ها با موفقیت انجام شد.\n\n" +
