@@ -25,9 +25,9 @@ public partial class App
 
     protected override void OnStartup(StartupEventArgs e)
     {
-        AdministratorCheker.IsAdministratorAndShowInfo();
         var splash = new SplashScreenWindow();
         splash.Show();
+        AdministratorCheker.IsAdministratorAndShowInfo();
   
         CultureInfo culture = new("en-US");
 

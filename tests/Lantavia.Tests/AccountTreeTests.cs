@@ -197,6 +197,8 @@ public class AccountTreeTests
             var bytes = File.ReadAllBytes(path);
             Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
             Assert.Contains("FontFile2", System.Text.Encoding.Latin1.GetString(bytes));
+            var reader = new iTextSharp.text.pdf.PdfReader(bytes);
+            Assert.Contains($"({ReportPdfTests.Glyphs(reader.NumberOfPages.ToString())})Tj", ReportPdfTests.FooterTotal(reader), StringComparison.Ordinal);
         }
         finally
         {

@@ -22,6 +22,30 @@ public class ReportPdfTests
     private static string[] CellTexts(PdfPTable table) =>
         table.Rows.SelectMany(r => r.GetCells()).Where(c => c?.Phrase != null).Select(c => c.Phrase.Content).ToArray();
 
+    /// <summary>What a content stream holds for this text in the embedded Vazir (Identity-H: two-byte glyph ids), shown as the PDF pieces show it.</summary>
+    internal static string Glyphs(string text)
+    {
+        var (font, _, _, _, _) = FontManager.LoadFonts(FontResource);
+        var document = new Document();
+        var writer = PdfWriter.GetInstance(document, Stream.Null);
+        document.Open();
+        var template = writer.DirectContent.CreateTemplate(1, 1);
+        template.BeginText();
+        template.SetFontAndSize(font, 7);
+        template.ShowText(text);
+        template.EndText();
+        var content = System.Text.Encoding.Latin1.GetString(template.ToPdf(writer));
+        return content[(content.IndexOf('(') + 1)..content.LastIndexOf(")Tj")];
+    }
+
+    /// <summary>The content of the template that the first page's footer draws after "صفحه 1 از" (the page total).</summary>
+    internal static string FooterTotal(PdfReader reader)
+    {
+        var xobjects = reader.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject);
+        var template = (PrStream)PdfReader.GetPdfObject(xobjects.Get(xobjects.Keys.Cast<PdfName>().Single()));
+        return System.Text.Encoding.Latin1.GetString(PdfReader.GetStreamBytes(template));
+    }
+
     [Fact]
     public void TrialBalance6ColPdf_RendersEveryRowOverSeveralPages_WithHeaderFooterAndTotals()
     {
@@ -87,6 +111,7 @@ public class ReportPdfTests
             Assert.Equal("%PDF-", System.Text.Encoding.ASCII.GetString(bytes, 0, 5));
             var reader = new PdfReader(bytes);
             Assert.True(reader.NumberOfPages > 1, $"60 rows should need more than one page, got {reader.NumberOfPages}");
+            Assert.Contains($"({Glyphs(reader.NumberOfPages.ToString())})Tj", FooterTotal(reader), StringComparison.Ordinal);
             reader.Close();
         }
         finally

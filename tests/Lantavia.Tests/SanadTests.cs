@@ -215,6 +215,9 @@ public class SanadTests
                 Assert.True(bytes.Length > 1000, file);
                 Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(bytes, 0, 4));
             }
+            // the list's header gives the year's range, drawn right to left: "از تاریخ: 1403/01/01"
+            var header = System.Text.Encoding.Latin1.GetString(new iTextSharp.text.pdf.PdfReader(File.ReadAllBytes(list)).GetPageContent(1));
+            Assert.Contains(ReportPdfTests.Glyphs("01/01/1403"), header, StringComparison.Ordinal);
         }
         finally
         {

@@ -42,6 +42,8 @@ public class SanadListPdfDocument
         {
             CurrentCompany = currentCompany,
             CurrentFinancialYear = currentFinancialYear,
+            FromDateUnix = currentFinancialYear.StartDateUnix,
+            ToDateUnix = currentFinancialYear.EndDateUnix,
             Season = season,
             Title = "لیست اسناد حسابداری",
             HeaderFont = new Font(vazirFont, 9)

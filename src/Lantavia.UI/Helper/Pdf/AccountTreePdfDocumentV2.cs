@@ -304,7 +304,7 @@ namespace Lantavia.UI.Helper.Pdf
             {
                 totalTemplate.BeginText();
                 totalTemplate.SetFontAndSize(font, 7);
-                totalTemplate.ShowText($"{writer.PageNumber}");
+                totalTemplate.ShowText($"{writer.PageNumber - 1}");
                 totalTemplate.EndText();
             }
         }

@@ -174,7 +174,7 @@ namespace Lantavia.UI.Helper.Pdf
             totalPageTemplate.BeginText();
             totalPageTemplate.SetFontAndSize(BaseF, FooterFont.Size);
             totalPageTemplate.SetTextMatrix(0, 0);
-            totalPageTemplate.ShowText(writer.PageNumber.ToString());
+            totalPageTemplate.ShowText((writer.PageNumber - 1).ToString());
             totalPageTemplate.EndText();
         }
     }

@@ -138,6 +138,7 @@ namespace Lantavia.UI.ViewModels.Reports
             {
                 await _financialYearService.EnsureDateInFinancialYearAsync(FromDateUnixMs, _appState.CurrentFinancialYearId);
                 await _financialYearService.EnsureDateInFinancialYearAsync(ToDateUnixMs, _appState.CurrentFinancialYearId);
+                CurrentPage = 1;
                 await LoadDataAsync();
             }
             catch (InvalidOperationException ex)

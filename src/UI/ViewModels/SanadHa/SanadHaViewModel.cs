@@ -354,6 +354,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
                     {
                         sanadHaQuery = sanadHaQuery.Where(h =>
             h.SharhSanad.Contains(search) ||
+            h.ShomareSanad.Contains(search) ||
             h.SanadItems.Any(r => r.MablaghBedehkar == searchAmount || r.MablaghBestankar == searchAmount)
         );
                     }

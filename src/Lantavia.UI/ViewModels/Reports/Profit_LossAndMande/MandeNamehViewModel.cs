@@ -166,7 +166,8 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
                         Code = acc.Code,
                         Title = acc.Title,
                         Bedehkar = bedehkarBalance,
-                        Bestankar = bestankarBalance
+                        Bestankar = bestankarBalance,
+                        Balance = netBalance
                     });
                 }
             }

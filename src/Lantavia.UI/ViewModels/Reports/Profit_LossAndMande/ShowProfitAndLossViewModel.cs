@@ -279,7 +279,8 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
                 .Include(r => r.Hesab)
                     .ThenInclude(h => h.AccountGroup)
                 .Include(r => r.Hesab)
-                    .ThenInclude(h => h.ParentAccount);
+                    .ThenInclude(h => h.ParentAccount)
+                        .ThenInclude(p => p.ParentAccount);
 
             // ==================== ۳. واکشی رکوردها ====================
             var allRows = await queryWithTracking
