@@ -2,6 +2,7 @@ using System;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
 using System.Windows;
+using Lantavia.UI.Helper.CustomerMessageBox;
 
 namespace Lantavia.UI.Helper;
 
@@ -21,10 +22,7 @@ public static class DownloadDialogHelper
             return dispatcher.Invoke(() => ShowDownloadDialog(title, message, work));
 
         var window = new DownloadDialogWindow(title, message, work);
-        if (Application.Current?.MainWindow is { IsLoaded: true } main)
-            window.Owner = main;
-        else
-            window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+        CMessageBoxWindow.ApplyOwner(window);
 
         bool? result = window.ShowDialog();
 

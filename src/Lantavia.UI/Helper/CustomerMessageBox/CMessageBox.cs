@@ -21,7 +21,7 @@ public static class CMessageBox
             return dispatcher.Invoke(() => Show(message, title, buttons, icon, owner));
 
         var window = new CMessageBoxWindow(message, title, buttons, icon);
-        window.ApplyOwner(owner);
+        CMessageBoxWindow.ApplyOwner(window, owner);
         window.ShowModal();
         return window.Result;
     }

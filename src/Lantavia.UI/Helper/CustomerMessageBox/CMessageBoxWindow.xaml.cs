@@ -77,14 +77,14 @@ public partial class CMessageBoxWindow : Window
         }
     }
 
-    /// <summary>مالک پنجره: owner داده‌شده، وگرنه MainWindow برنامه (اگر بارگذاری شده باشد).</summary>
-    internal void ApplyOwner(Window owner)
+    /// <summary>مالک پنجره: owner داده‌شده، وگرنه MainWindow برنامه (اگر بارگذاری شده باشد)؛ بی‌مالک: وسط صفحه.</summary>
+    internal static void ApplyOwner(Window window, Window owner = null)
     {
         var candidate = owner is { IsLoaded: true } ? owner : Application.Current?.MainWindow;
-        if (candidate != null && candidate != this && candidate.IsLoaded)
-            Owner = candidate;
+        if (candidate != null && candidate != window && candidate.IsLoaded)
+            window.Owner = candidate;
         else
-            WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
     }
 
     private void AddButton(string text, CMessageBoxResult result, bool isDefault = false)

@@ -32,7 +32,7 @@ public static class CustomMessageBox
 
         var icon = ParseCode(iconCode, out string okText);
         var window = new CMessageBoxWindow(message, title, CMessageBoxButton.OK, icon, okText);
-        window.ApplyOwner(null);
+        CMessageBoxWindow.ApplyOwner(window);
         window.Show();
     }
 
@@ -43,7 +43,7 @@ public static class CustomMessageBox
             return dispatcher.Invoke(() => ShowDialogCore(message, title, icon, okText, owner));
 
         var window = new CMessageBoxWindow(message, title, CMessageBoxButton.OK, icon, okText);
-        window.ApplyOwner(owner);
+        CMessageBoxWindow.ApplyOwner(window, owner);
         return window.ShowModal();
     }
 

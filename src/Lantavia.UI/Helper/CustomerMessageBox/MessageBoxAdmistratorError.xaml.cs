@@ -12,10 +12,7 @@ namespace Lantavia.UI.Helper.CustomerMessageBox
         {
             InitializeComponent();
 
-            if (Application.Current?.MainWindow is { IsLoaded: true } main && main != this)
-                Owner = main;
-            else
-                WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            CMessageBoxWindow.ApplyOwner(this);
 
             PreviewKeyDown += (_, e) =>
             {
