@@ -12,7 +12,16 @@ namespace Lantavia.Core.Models.pdf
         /// <summary>
         /// اندازه پایه برای محاسبه Pagesize با توجه به جهت (A4 پیش‌فرض)
         /// </summary>
-        public Rectangle BasePageSize { get; set; } = PageSize.A4;
+        public Rectangle BasePageSize
+        {
+            get => _basePageSize;
+            set
+            {
+                _basePageSize = value;
+                UpdatePageSize();
+            }
+        }
+        private Rectangle _basePageSize = PageSize.A4;
 
         /// <summary>
         /// اندازه صفحه محاسبه شده بر اساس جهت (Portrait/Landscape)
