@@ -199,10 +199,10 @@ public partial class AccountPicker : UserControl, System.ComponentModel.INotifyP
 
     private static void OnSelectedAccountChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        if (d is AccountPicker picker && e.NewValue is Hesab acct)
+        if (d is AccountPicker picker)
         {
             picker._suppressPopup = true;              
-            picker.DisplayText  = acct.FullPath;
+            picker.DisplayText  = e.NewValue is Hesab acct ? acct.FullPath : string.Empty;
             picker.FilterText   = string.Empty;
             picker._suppressPopup = false;
         }
