@@ -104,7 +104,7 @@ public partial class HesabPicker : UserControl, INotifyPropertyChanged
     {
         if (d is HesabPicker picker && e.NewValue is IEnumerable<Hesab> newAccounts)
         {
-            picker.AccountsView = CollectionViewSource.GetDefaultView(newAccounts);
+            picker.AccountsView = newAccounts is IList list ? new ListCollectionView(list) : new CollectionView(newAccounts);
             picker.AccountsView.Filter = picker.AccountFilter;
             picker.AccountsView.Refresh();
             picker.IsComboBoxOpen = false;
