@@ -56,7 +56,7 @@ namespace Lantavia.Business.Services
                 var vat = hesabInfo.vat;
                 var mablaghKol = row.MablaghKol;
                 var mablaghVat = 0m;
-                if (vat > 0)
+                if (vat > 0 && hesabInfo.hesabVat != null)
                 {
                     var rawVat = mablaghKol * (decimal)vat / (100m + (decimal)vat);
                     mablaghVat = Math.Round(rawVat, 0, MidpointRounding.AwayFromZero);
@@ -184,6 +184,7 @@ namespace Lantavia.Business.Services
             progress?.Report((0, $"در حال تبدیل {totalRows} ردیف اکسل به سند حسابداری...", null, null));
 
             var currentIndex = 0;
+            var sanadNumberCounter = int.Parse(await _sanadService.GenerateNextSanadNumberAsync(_appState.CurrentCompanyId, _appState.CurrentFinancialYearId));
 
             foreach (var row in excelData)
             {
@@ -208,7 +209,7 @@ namespace Lantavia.Business.Services
                     // محاسبه مبالغ
                     var vat = hesabInfo.vat;
                     var mablaghKol = row.MablaghKol;
-                    var mablaghVat = vat > 0 ? (mablaghKol * (decimal)vat / (100m + (decimal)vat)) : 0m;
+                    var mablaghVat = vat > 0 && hesabInfo.hesabVat != null ? (mablaghKol * (decimal)vat / (100m + (decimal)vat)) : 0m;
                     var mablaghAsli = vat > 0 ? (mablaghKol - mablaghVat) : mablaghKol;
 
                     // ساخت ردیف‌های سند
@@ -291,12 +292,13 @@ namespace Lantavia.Business.Services
                     // ساخت سند
                     var sanad = new Sanad
                     {
-                        ShomareSanad = await _sanadService.GenerateNextSanadNumberAsync(_appState.CurrentCompanyId, _appState.CurrentFinancialYearId),
+                        ShomareSanad = sanadNumberCounter.ToString("D6"),
                         TarikhSanadUnix = unixDate,
                         TarikhSanadShamsi = row.TarikhSodor,
                         CompanyId = _appState.CurrentCompanyId,
                         FinancialYearId = _appState.CurrentFinancialYearId,
                         Mah = DateConverter.ConvertUnixMsToPersianMah(unixDate),
+                        SharhSanad = row.SharhSanad,
                         VaziatSanad = VaziatSanadEnum.Movaghat,
                         NoeSanad = NoeSanadEnum.Normal,
                         SourceSystem = SanadSourceSystemEnum.Excel,
@@ -306,6 +308,7 @@ namespace Lantavia.Business.Services
                     };
 
                     sanadList.Add(sanad);
+                    sanadNumberCounter++;
 
                     // به‌روزرسانی پیشرفت
                     if (currentIndex % 10 == 0 || currentIndex == totalRows)
