@@ -79,7 +79,7 @@ namespace Lantavia.Business.Services.UI
         {
             return await _unitOfWork.SanadItems
                 .Query()
-                .AsNoTracking()
+                .AsNoTrackingWithIdentityResolution()
                 .Include(r => r.Sanad)
                 .Include(r => r.Hesab)
                     .ThenInclude(h => h.ParentAccount)          // Level 3 parent → Level 2
