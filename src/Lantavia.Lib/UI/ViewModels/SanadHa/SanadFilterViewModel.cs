@@ -382,16 +382,16 @@ namespace Lantavia.UI.ViewModels.SanadHa
 
                 // فیلتر ردیف مبلغ بدهکار
                 if (vm.FromRowMablaghBedehkar.HasValue)
-                    sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems.Where(i => i.MablaghBedehkar > 0).Select((item, index) => index + 1).Any(row => row >= vm.FromRowMablaghBedehkar.Value));
+                    sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems.Count(i => i.MablaghBedehkar > 0) >= vm.FromRowMablaghBedehkar.Value);
 
                 if (vm.ToRowMablaghBedehkar.HasValue)
-                    sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems.Where(i => i.MablaghBedehkar > 0).Select((item, index) => index + 1).Any(row => row <= vm.ToRowMablaghBedehkar.Value));
+                    sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems.Any(i => i.MablaghBedehkar > 0) && 1 <= vm.ToRowMablaghBedehkar.Value);
 
                 if (vm.FromRowMablaghBestankar.HasValue)
-                    sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems.Where(i => i.MablaghBestankar > 0).Select((item, index) => index + 1).Any(row => row >= vm.FromRowMablaghBestankar.Value));
+                    sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems.Count(i => i.MablaghBestankar > 0) >= vm.FromRowMablaghBestankar.Value);
 
                 if (vm.ToRowMablaghBestankar.HasValue)
-                    sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems.Where(i => i.MablaghBestankar > 0).Select((item, index) => index + 1).Any(row => row <= vm.ToRowMablaghBestankar.Value));
+                    sanadHaQuery = sanadHaQuery.Where(s => s.SanadItems.Any(i => i.MablaghBestankar > 0) && 1 <= vm.ToRowMablaghBestankar.Value);
 
                 // فیلتر شماره سند
                 if (!string.IsNullOrWhiteSpace(vm.ShomareSanad))
