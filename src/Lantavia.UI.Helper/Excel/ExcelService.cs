@@ -240,8 +240,11 @@ namespace Lantavia.UI.Helper.Excel
                 col = 1;
                 foreach (var funcCell in columnMap.Values)
                 {
-                    var value = funcCell(item)?.ToString() ?? "";
-                    ws.Cell(row, col).Value = value;
+                    var raw = funcCell(item);
+                    if (raw is decimal || raw is double || raw is float || raw is int || raw is long || raw is short)
+                        ws.Cell(row, col).Value = Convert.ToDouble(raw);
+                    else
+                        ws.Cell(row, col).Value = raw?.ToString() ?? "";
                     col++;
                 }
                 row++;
