@@ -20,7 +20,11 @@ public class BaseWindow : Window
             : new WindowInteropHelper(this).Handle;
 
         var screen = System.Windows.Forms.Screen.FromHandle(ownerHandle);
-        var workingArea = screen.WorkingArea;
+        var pixelArea = screen.WorkingArea;
+        var workingArea = new Rect(pixelArea.Left, pixelArea.Top, pixelArea.Width, pixelArea.Height);
+        var source = PresentationSource.FromVisual(this);
+        if (source?.CompositionTarget != null)
+            workingArea.Transform(source.CompositionTarget.TransformFromDevice);
 
         // غیرفعال‌کردن وسط‌چین ویندوز تا خودمان سایز را محدود و مرکز را محاسبه کنیم
         WindowStartupLocation = WindowStartupLocation.Manual;
