@@ -205,7 +205,7 @@ namespace Lantavia.UI.Helper.Pdf
             {
                 var rowArr = new string[totalColumns];
                 rowArr[0] = group.Name;
-                FillCellForLevel(rowArr, parent.Model);
+                FillAncestors(rowArr, parent, group);
                 FillCellForLevel(rowArr, child.Model);
                 FillCellForLevel(rowArr, grand.Model);
 
@@ -220,6 +220,13 @@ namespace Lantavia.UI.Helper.Pdf
             }
         }
 
+
+        private void FillAncestors(string[] row, PdfHesabNode node, AccountGroup group)
+        {
+            if (node == null || node.Model.AccountGroup?.Id != group.Id) return;
+            FillAncestors(row, node.Parent, group);
+            FillCellForLevel(row, node.Model);
+        }
 
         private void FillCellForLevel(string[] row, Hesab h)
         {
