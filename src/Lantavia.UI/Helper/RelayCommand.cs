@@ -21,6 +21,7 @@ namespace Lantavia.UI.Helper
         {
            
             this.cancelCommand = cancelCommand;
+            _execute = () => cancelCommand?.Execute(null);
         }
 
         public bool CanExecute(object? parameter) => _canExecute?.Invoke() ?? true;
@@ -79,6 +80,7 @@ namespace Lantavia.UI.Helper
         {
            
            this.currentFinancialYear = currentFinancialYear;
+           _execute = () => Task.CompletedTask;
         }
 
         public bool CanExecute(object? parameter)
