@@ -75,11 +75,13 @@ namespace Lantavia.UI.Helper
                 childWindow.Closed += (s, e) => parent.Opacity = 1;
 
                 // پشتیبانی از تغییر اندازه پنجره والد
-                parent.SizeChanged += (s, e) =>
+                SizeChangedEventHandler onParentSizeChanged = (s, e) =>
                 {
                     childWindow.MaxWidth = parent.ActualWidth - 2 * margin;
                     childWindow.MaxHeight = parent.ActualHeight - 2 * margin;
                 };
+                parent.SizeChanged += onParentSizeChanged;
+                childWindow.Closed += (s, e) => parent.SizeChanged -= onParentSizeChanged;
             }
 
             return childWindow;
