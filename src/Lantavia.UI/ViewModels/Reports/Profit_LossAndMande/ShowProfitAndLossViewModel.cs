@@ -352,8 +352,8 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
                         Code = g.Key.Code,
                         FullPath = g.Key.FullPath,
                         Level = g.Key.Level == HesabLevel.Kol ? "کل" : "معین",
-                        Income = Math.Max(income, 0),
-                        Expense = Math.Max(expense, 0),
+                        Income = income,
+                        Expense = expense,
                         KolCode = g.Key.KolCode ?? "",
                         KolTitle = g.Key.KolTitle ?? ""
                     };
