@@ -308,6 +308,8 @@ namespace Lantavia.UI.ViewModels.Reports
             else if (e.PropertyName == nameof(_appState.CurrentFinancialYearId))
             {
                 CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                SetDateTime();
+                CurrentPage = 1;
                 await LoadDataAsync();
             }
         }
