@@ -214,6 +214,14 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem.Excel
                 return Task.FromResult(false);
             }
 
+            if (string.IsNullOrWhiteSpace(SelectedTarikhExcelColumn) || string.IsNullOrWhiteSpace(SelectedmablaghKolExcelColumn))
+            {
+                CMessageBox.Show(
+                    "لطفاً ستون تاریخ و ستون مبلغ کل را انتخاب کنید.",
+                    "", CMessageBoxButton.OK, "I");
+                return Task.FromResult(false);
+            }
+
             return Task.FromResult(true);
         }
         protected override async Task<List<Sanad>> CreateSanadListAsync(IProgress<(int percent, string msg, string warnMsg, string errMsg)>? progress)

@@ -329,6 +329,12 @@ namespace Lantavia.UI.ViewModels.InputOutput.Content
                 return;
             }
 
+            if (string.IsNullOrWhiteSpace(SelectedTarikhExcelColumn) || string.IsNullOrWhiteSpace(SelectedmablaghKolExcelColumn))
+            {
+                CMessageBox.Show("لطفاً ستون تاریخ و ستون مبلغ کل را انتخاب کنید.", "", CMessageBoxButton.OK, "I");
+                return;
+            }
+
             string message =
                 $"آیا از انتخاب شرکت و سال مالی زیر اطمینان دارید؟\n\n" +
                 $"شرکت: {CurrentCompany.Name}\n" +
