@@ -43,6 +43,11 @@ public class AccountTreeTests
         var edited = await host.Get<IHesabService>().GetByIdAsync(tafsili.Id);
         Assert.Equal(("موجودی نقد/صندوق/صندوق اصلی", false, TafsilFloatingRequirement.Required),
             (edited.FullPath, edited.IsActive, edited.TafsilFloatingRequirement));
+
+        // renaming a parent carries its new title into the paths of the accounts under it
+        moein.Title = "صندوق‌ها";
+        await host.Get<IHesabService>().UpdateAsync(moein, "test");
+        Assert.Equal("موجودی نقد/صندوق‌ها/صندوق اصلی", (await host.Get<IHesabService>().GetByIdAsync(tafsili.Id)).FullPath);
     }
 
     [Fact]

@@ -111,6 +111,7 @@ namespace Lantavia.Business.Services
             original.ModifiedDate = DateTime.UtcNow;
 
             _unitOfWork.Hesabs.Update(original);
+            await UpdateDescendantsFullPathAsync(original);
             await _unitOfWork.CompleteAsync();
         }
 
@@ -161,6 +162,21 @@ namespace Lantavia.Business.Services
         #endregion
 
         #region Helper
+
+        private async Task UpdateDescendantsFullPathAsync(Hesab parent)
+        {
+            var children = await _unitOfWork.Hesabs
+                .Query()
+                .Where(h => h.ParentId == parent.Id)
+                .ToListAsync();
+
+            foreach (var child in children)
+            {
+                child.FullPath = string.IsNullOrEmpty(parent.FullPath) ? child.Title : $"{parent.FullPath}/{child.Title}";
+                _unitOfWork.Hesabs.Update(child);
+                await UpdateDescendantsFullPathAsync(child);
+            }
+        }
 
         private async Task SetFullPathAndLevelAsync(Hesab hesab)
         {
