@@ -44,7 +44,7 @@ namespace Lantavia.Core.OldModel
 
         public bool IsActive { get; set; } = true;
 
-        [ForeignKey("HesabKol")]
+        [ForeignKey("OldHesabKol")]
         public int HesabKolId { get; set; }
 
         public OldHesabKol OldHesabKol { get; set; }
@@ -66,7 +66,7 @@ namespace Lantavia.Core.OldModel
 
         public bool IsActive { get; set; } = true;
 
-        [ForeignKey("HesabMoein")]
+        [ForeignKey("OldHesabMoein")]
         public int HesabMoeinId { get; set; }
 
         public OldHesabMoein OldHesabMoein { get; set; }
