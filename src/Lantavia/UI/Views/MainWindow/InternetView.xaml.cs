@@ -71,9 +71,9 @@ public partial class InternetView : UserControl, INotifyPropertyChanged
         }
     }
 
-    private void CheckInternetConnection()
+    private async void CheckInternetConnection()
     {
-        if (IsInternetAvailable())
+        if (await System.Threading.Tasks.Task.Run(() => IsInternetAvailable()))
         {
             UpdateConnection(true);
             
