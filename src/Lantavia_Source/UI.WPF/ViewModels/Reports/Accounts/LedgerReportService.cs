@@ -68,8 +68,11 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
                                r.Sanad.CompanyId == filter.CompanyId &&
                                r.Sanad.FinancialYearId == filter.FinancialYearId);
 
-                if (filter.SanadStatus.HasValue)
-                    sanadItemQuery = sanadItemQuery.Where(r => r.Sanad.VaziatSanad == filter.SanadStatus.Value);
+                if (filter.OnlyApproved.GetValueOrDefault() || filter.SanadStatus.HasValue)
+                {
+                    var status = filter.SanadStatus ?? VaziatSanadEnum.Nahaee;
+                    sanadItemQuery = sanadItemQuery.Where(r => r.Sanad.VaziatSanad == status);
+                }
 
                 if (filter.SanadType.HasValue)
                     sanadItemQuery = sanadItemQuery.Where(r => r.Sanad.NoeSanad == filter.SanadType.Value);
@@ -106,7 +109,10 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
                 sanadItemsInRange = ApplyAdditionalFilters(sanadItemsInRange, filter).ToList();
 
                 // Group by Sanad for opposite account resolution
-                var sanadGroups = allSanadItems
+                var groupSanadIds = allSanadItems.Select(x => x.SanadId).Distinct().ToList();
+                var sanadGroups = (await _unitOfWork.SanadItems.Query(false)
+                        .Where(x => groupSanadIds.Contains(x.SanadId))
+                        .ToListAsync())
                     .GroupBy(x => x.SanadId)
                     .ToDictionary(g => g.Key, g => g.ToList());
 
