@@ -28,7 +28,7 @@ namespace Lantavia.UI.Helper.PdfNew
             };
 
             // محاسبه و ست عرض هوشمند
-            float[] widths = DetermineColumnWeights(descriptor.Columns);
+            float[] widths = DetermineColumnWeights(descriptor.Columns, descriptor.RunDirectionRtl);
             table.SetWidths(widths);
 
             // هدر
@@ -123,7 +123,7 @@ namespace Lantavia.UI.Helper.PdfNew
             return value.ToString() ?? "";
         }
 
-        private static float[] DetermineColumnWeights<T>(IList<PdfTableColumn<T>> columns)
+        private static float[] DetermineColumnWeights<T>(IList<PdfTableColumn<T>> columns, bool rtl)
         {
             // اگر کاربر Width دستی داده همونو استفاده کن:
             bool hasManual = columns.Any(c => c.Width > 0f);
@@ -135,7 +135,7 @@ namespace Lantavia.UI.Helper.PdfNew
                 // برعکس ستون‌ها را چید:
                 for (int i = 0; i < columns.Count; i++)
                 {
-                    widths[columns.Count - 1 - i] = columns[i].Width > 0f ? columns[i].Width : 1f;
+                    widths[rtl ? columns.Count - 1 - i : i] = columns[i].Width > 0f ? columns[i].Width : 1f;
                     // مثلا [مبلغ، عنوان] -> [عنوان، مبلغ] با width برعکس
                 }
                 return widths;
