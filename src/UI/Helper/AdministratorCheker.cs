@@ -19,7 +19,7 @@ namespace Lantavia.UI.Helper
             {
                 var gg = new MessageBoxAdmistratorError();
                 gg.ShowDialog();
-                return !result;
+                return result;
             }
             return result;
         }
