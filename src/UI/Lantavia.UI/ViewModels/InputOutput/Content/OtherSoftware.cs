@@ -588,10 +588,12 @@ namespace Lantavia.UI.ViewModels.InputOutput.Content
             if (e.PropertyName == nameof(_appState.CurrentCompanyId))
             {
                 CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, asNoTracking: false);
+                AllHesabs = await LoadAllHesabs();
             }
             else if (e.PropertyName == nameof(_appState.CurrentFinancialYearId))
             {
                 CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, asNoTracking: false);
+                AllHesabs = await LoadAllHesabs();
             }
         }
 
