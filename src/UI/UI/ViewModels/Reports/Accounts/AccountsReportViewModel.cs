@@ -221,7 +221,6 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
 
             var window = new ShowAccountReportWindow { DataContext = viewModel };
 
-            ledgerFilter = null;
             if (ledgerFilter == null)
             {
                 ledgerFilter = new Core.Models.Reports.Filter.LedgerReportFilter
@@ -236,6 +235,8 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
 
 
             ledgerFilter.MainAccount = SelectedAccount;
+            ledgerFilter.FromDateUnix = StartDateUnixMs;
+            ledgerFilter.ToDateUnix = EndDateUnixMs;
             await viewModel.InitializeAsync(ledgerFilter);
             window.Owner = Application.Current.MainWindow;
             window.Title = "گزارش گردش حساب - " + SelectedAccount.Title + "- " + SelectedAccount.Code;
@@ -250,9 +251,14 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
             {
                 case nameof(_appState.CurrentCompanyId):
                     CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
+                    ledgerFilter = null;
+                    await LoadAllAccountsAsync();
                     break;
                 case nameof(_appState.CurrentFinancialYearId):
                     CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
+                    ledgerFilter = null;
+                    SetDateTime();
+                    await LoadAllAccountsAsync();
                     break;
             }
         }
