@@ -201,7 +201,8 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
             if (parent.AccountGroup != null)
             {
                 AvailableGroups.Add(parent.AccountGroup);
-                SelectedGroup = parent.AccountGroup;
+                _selectedGroup = parent.AccountGroup;
+                OnPropertyChanged(nameof(SelectedGroup));
             }
 
             AvailableParents.Clear();
@@ -216,7 +217,14 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
             }
             else if (parent?.HesabRef != null)
             {
-                MahiyatHesab = parent.HesabRef.MahiyatEffective;
+                try
+                {
+                    MahiyatHesab = parent.HesabRef.MahiyatEffective;
+                }
+                catch (InvalidOperationException)
+                {
+                    // keep the value computed by SelectedParent
+                }
             }
             else if (parent?.AccountGroup != null)
             {
@@ -263,7 +271,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
 
             if (_isFromTree && _parent != null)
             {
-                if (_parent.IsRootGroup || _parent.AccountGroup != null)
+                if (_parent.IsRootGroup || _parent.HesabRef == null)
                 {
                     Level = HesabLevel.Kol;
                     AvailableLevels.Add(HesabLevel.Kol);
