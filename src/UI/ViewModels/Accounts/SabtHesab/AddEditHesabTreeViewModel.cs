@@ -464,6 +464,8 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
                 {
                     if (result == true)
                     {
+                        try
+                        {
                         var newGroup = AddEditGroupviewModel.ToModel();
                         int newId = await _accountGroupService.CreateAsync(newGroup, "Admin");
                         var gNode = new HesabTreeItem
@@ -478,6 +480,11 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
 
                         CMessageBox.Show($"گروه '{newGroup.Name}' ایجاد شد.",
                             "موفق", CMessageBoxButton.OK, "S");
+                        }
+                        catch (Exception ex)
+                        {
+                            CMessageBox.Show(ex.Message, "خطا", CMessageBoxButton.OK, "E");
+                        }
                     }
                     IsDialogOpen = false;
                     CurrentDialogContent = null;
