@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -34,6 +35,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
         private readonly IFinancialYearService _financialYearService;
         private readonly IMyCompanyService _companyService;
         private readonly ISanadService _sanadService;
+        private readonly SemaphoreSlim _loadLock = new SemaphoreSlim(1, 1);
         #region Properties
         private int _totalPages;
         private string _selectedYear;
@@ -272,6 +274,8 @@ namespace Lantavia.UI.ViewModels.SanadHa
                 foreach (var s in Sanads)
                     s.RowNumber = rowNumber++;
 
+                await LoadSanadsAsync();
+
                 CMessageBox.Show("سند با موفقیت حذف شد.", "حذف سند", CMessageBoxButton.OK, "I");
             }
             catch (Exception ex)
@@ -327,6 +331,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
         /// </summary>
         public async Task LoadSanadsAsync()
         {
+            await _loadLock.WaitAsync();
             try
             {
                 if (_appState.CurrentCompanyId == 0 ||
@@ -432,6 +437,10 @@ namespace Lantavia.UI.ViewModels.SanadHa
             {
                 MessageBox.Show($"خطا در فراخوانی داده‌ها:\n{ex.Message}",
                          "خطا", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            finally
+            {
+                _loadLock.Release();
             }
         }
 
