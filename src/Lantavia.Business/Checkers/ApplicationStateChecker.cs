@@ -60,9 +60,9 @@ namespace Lantavia.Business.Checkers
         /// <returns>true اگر سال مالی وجود داشت، false اگر وجود نداشت</returns>
         public async Task<bool> EnsureExitAnyFinancialYearAsync()
         {
-            var financialYear = await _financialYearService.GetAllAsync(_appState.CurrentCompanyId, true);
+            var financialYears = await _financialYearService.GetAllAsync(_appState.CurrentCompanyId, true);
 
-            if (!financialYear.Any())
+            if (!financialYears.Any())
             {
                 CMessageBox.Show(
                     "هیچ سال مالی برای شرکت انتخاب\u200cشده تعریف نشده است.\nلطفاً سال مالی جدید ایجاد کنید.",
@@ -80,11 +80,11 @@ namespace Lantavia.Business.Checkers
         /// <returns>true اگر درخت حسابی وجود داشت، false اگر خالی بود</returns>
         public async Task<bool> EnsureExitAnyHesabTreeAsync()
         {
-            var hesabCount = await _hesabService.GetAllAsync(
+            var hesabs = await _hesabService.GetAllAsync(
                 _appState.CurrentCompanyId,
                 _appState.CurrentFinancialYearId);
 
-            if (!hesabCount.Any())
+            if (!hesabs.Any())
             {
                 CMessageBox.Show(
                     "درخت حسابی برای شرکت و سال مالی جاری تعریف نشده است.\nلطفاً ابتدا درخت حساب را ایجاد کنید.",

@@ -29,7 +29,7 @@ namespace Lantavia.Business.Services
             string oldDbPath,
             int companyId,
             int financialYearId,
-            IProgress<(int Percent, string MainStatus, string SubStatus, string Log)>? progress = null)
+            IProgress<(int Percent, string MainStatus, string WarningMessage, string ErrorMessage)>? progress = null)
         {
             if (string.IsNullOrWhiteSpace(oldDbPath))
                 throw new ArgumentException("مسیر دیتابیس قدیمی معتبر نیست.", nameof(oldDbPath));

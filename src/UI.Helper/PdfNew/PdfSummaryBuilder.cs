@@ -70,9 +70,9 @@ namespace Lantavia.UI.Helper.PdfNew
             }
 
             // پر کردن سلول‌های باقیمانده در ردیف آخر
-            int remainder = idx * 2; // number of cells added
+            int cellsAdded = idx * 2; // number of cells added
             int targetRowCapacity = totalColumns;
-            int missing = targetRowCapacity - (remainder % targetRowCapacity);
+            int missing = targetRowCapacity - (cellsAdded % targetRowCapacity);
             if (missing > 0 && missing < targetRowCapacity)
             {
                 for (int i = 0; i < missing; i++)

@@ -17,8 +17,7 @@ namespace Lantavia.UI.Helper
             bool result = IsAdministrator();
             if (!result)
             {
-                var gg = new MessageBoxAdmistratorError();
-                gg.ShowDialog();
+                new MessageBoxAdmistratorError().ShowDialog();
                 return result;
             }
             return result;

@@ -59,12 +59,12 @@ public partial class MainWindow
 
         Opacity = 0.6;
 
-        AddEditMyCompanyWindow migrateWindow = new AddEditMyCompanyWindow
+        AddEditMyCompanyWindow companyWindow = new AddEditMyCompanyWindow
         {
             Owner = this
         };
 
-        migrateWindow.ShowDialog();
+        companyWindow.ShowDialog();
         Opacity = 1;
     }
 

@@ -10,10 +10,10 @@ public partial class DafaterElectonicView : UserControl
     {
         InitializeComponent();
         DataContext = viewModel;
-        Loaded += UorW_LoadedAsync;
+        Loaded += View_LoadedAsync;
     }
 
-    private async void UorW_LoadedAsync(object sender, RoutedEventArgs e)
+    private async void View_LoadedAsync(object sender, RoutedEventArgs e)
     {
         if(DataContext is DafaterElectonicViewModel vm)
         await vm.InitializeAsync();

@@ -49,7 +49,7 @@ namespace Lantavia.Business.Services
 
                 // Phase 1: Build AccountGroup entities from root AccountGroupNodes and collect their Hesabs recursively
                 var groupsToInsert = new List<AccountGroup>();
-                var hesabNodesToInsert = new List<Hesab>();
+                var hesabsToInsert = new List<Hesab>();
                 // Map from HesabNode (in-memory node) to created Hesab entity (for post-save parent linking)
                 var nodeToHesabEntity = new Dictionary<HesabNode, Hesab>();
 
@@ -93,12 +93,12 @@ namespace Lantavia.Business.Services
                         }
 
                         // Recursively collect Hesab entities for this group's descendants (only HesabNodes)
-                        CollectHesabRecursiveFromTree(gnode, groupEntity, null, nodeToHesabEntity, hesabNodesToInsert, companyId, financialYearId);
+                        CollectHesabRecursiveFromTree(gnode, groupEntity, null, nodeToHesabEntity, hesabsToInsert, companyId, financialYearId);
                     }
                     else if (root is HesabNode hroot)
                     {
                         // Top-level HesabNodes are collected without a group
-                        CollectHesabRecursiveFromTree(root, null, null, nodeToHesabEntity, hesabNodesToInsert, companyId, financialYearId);
+                        CollectHesabRecursiveFromTree(root, null, null, nodeToHesabEntity, hesabsToInsert, companyId, financialYearId);
                     }
                 }
 
@@ -122,8 +122,8 @@ namespace Lantavia.Business.Services
                     }
                 }
 
-                if (hesabNodesToInsert.Any())
-                    await _unitOfWork.Hesabs.AddRangeAsync(hesabNodesToInsert);
+                if (hesabsToInsert.Any())
+                    await _unitOfWork.Hesabs.AddRangeAsync(hesabsToInsert);
 
                 await _unitOfWork.CompleteAsync();
 

@@ -6,6 +6,6 @@ namespace Lantavia.Core.Interfaces.Services
 {
     public interface ITransferOldDatabaseDataToNewService
     {
-        Task MigrateFromOldDatabaseWithProgressBarAsync(string oldDbPath, int companyId, int financialYearId, IProgress<(int Percent, string MainStatus, string SubStatus, string Log)> progress = null);
+        Task MigrateFromOldDatabaseWithProgressBarAsync(string oldDbPath, int companyId, int financialYearId, IProgress<(int Percent, string MainStatus, string WarningMessage, string ErrorMessage)> progress = null);
     }
 }

@@ -91,8 +91,8 @@ namespace Lantavia.UI.Helper.Pdf
             };
 
             // Cell چپ (سال مالی + بازه تاریخ)
-            string fromChar = DateConverter.ConvertUnixToPersianDateAndTimeForiText(FromDateUnix);
-            string toChar = DateConverter.ConvertUnixToPersianDateAndTimeForiText(ToDateUnix);
+            string fromDateText = DateConverter.ConvertUnixToPersianDateAndTimeForiText(FromDateUnix);
+            string toDateText = DateConverter.ConvertUnixToPersianDateAndTimeForiText(ToDateUnix);
 
             Paragraph leftPara = new Paragraph()
             {
@@ -103,7 +103,7 @@ namespace Lantavia.UI.Helper.Pdf
             leftPara.Add(Chunk.Newline);
             leftPara.Add(Chunk.Newline);
             // بازه تاریخ زیر سال مالی با فونت کوچک‌تر برای اینکه برجسته‌تر نباشه
-            leftPara.Add(new Chunk($"از تاریخ: {fromChar}  تا تاریخ: {toChar}", new Font(BaseF, 8, Font.NORMAL)));
+            leftPara.Add(new Chunk($"از تاریخ: {fromDateText}  تا تاریخ: {toDateText}", new Font(BaseF, 8, Font.NORMAL)));
 
             PdfPCell leftCell = new PdfPCell(leftPara)
             {

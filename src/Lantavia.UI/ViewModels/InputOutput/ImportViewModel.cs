@@ -42,39 +42,39 @@ namespace Lantavia.UI.ViewModels.InputOutput
         public ICommand OpenManualEntryCommand { get; }
         private void OpenDatabaseImport()
         {
-            var window = new DatabaseImportView();
+            var view = new DatabaseImportView();
             var viewmodel = AppBootstrapper.ServiceProvider.GetRequiredService<DatabaseImportViewModel>();
-            window.DataContext = viewmodel;
-            CurrentImportView = window;
+            view.DataContext = viewmodel;
+            CurrentImportView = view;
             CurrentImportTitle = "ورود اطلاعات از دیتابیس";
         }
         private async Task OpenGeneralBuyImport()
         {
-            var window = new GeneralBuyImportView();
+            var view = new GeneralBuyImportView();
             var viewmodel = AppBootstrapper.ServiceProvider.GetRequiredService<GeneralImport2colViewModel>();
             await viewmodel.Initialize();
             viewmodel.IsForSales = false;
-            window.DataContext = viewmodel;
-            CurrentImportView = window;
+            view.DataContext = viewmodel;
+            CurrentImportView = view;
             CurrentImportTitle = "ورود سند حسابداری از اکسل عمومی خرید";
         }
         private async Task OpenGeneralSalesImport()
         {
-            var window = new GeneralSalesImportView();
+            var view = new GeneralSalesImportView();
             var viewmodel = AppBootstrapper.ServiceProvider.GetRequiredService<GeneralImport2colViewModel>();
             await viewmodel.Initialize();
             viewmodel.IsForSales = true;
-            window.DataContext = viewmodel;
-            CurrentImportView = window;
+            view.DataContext = viewmodel;
+            CurrentImportView = view;
             CurrentImportTitle = "ورود سند حسابداری از اکسل عمومی فروش";
         }
         private async Task OpenOtherSoftwareImport()
         {
-            var window = new OtherSoftWareImportView();
+            var view = new OtherSoftWareImportView();
             var viewmodel = AppBootstrapper.ServiceProvider.GetRequiredService<OtherSoftWareImportViewModel>();
             await viewmodel.Initialize();
-            window.DataContext = viewmodel;
-            CurrentImportView = window;
+            view.DataContext = viewmodel;
+            CurrentImportView = view;
             CurrentImportTitle = "ورود سند حسابداری از اکسل نرم افزار های دیگر";
         }
     }

@@ -292,8 +292,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
 
         private async Task<decimal> GetMandehGhabliAsync(int hesabId, int companyId, int financialYearId)
         {
-            var sumBedehkar = await _unitOfWork.SanadItems.Query().Where(x => x.HesabId == hesabId && x.Sanad.CompanyId == companyId && x.Sanad.FinancialYearId == financialYearId).Select(x => x.MablaghBedehkar - x.MablaghBestankar).SumAsync();
-            return sumBedehkar;
+            return await _unitOfWork.SanadItems.Query().Where(x => x.HesabId == hesabId && x.Sanad.CompanyId == companyId && x.Sanad.FinancialYearId == financialYearId).Select(x => x.MablaghBedehkar - x.MablaghBestankar).SumAsync();
         }
 
         private async Task<bool> ValidateMahiyatHesabShowMessageAsync()

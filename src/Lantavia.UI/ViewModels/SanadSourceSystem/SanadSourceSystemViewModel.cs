@@ -164,7 +164,7 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem
                     break;
 
                 case SanadSourceSystemEnum.Closing:
-                    OpenEftetahieSanadWindow();
+                    OpenEkhtetamiehSanadWindow();
                     break;
                 default:
                     CustomMessageBox.ShowDialog("نوع سند انتخاب‌شده پشتیبانی نمی‌شود.", "خطا", "E");
@@ -238,7 +238,7 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem
         {
         }
 
-        private void OpenEftetahieSanadWindow()
+        private void OpenEkhtetamiehSanadWindow()
         {
         }
 

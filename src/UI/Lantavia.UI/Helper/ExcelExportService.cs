@@ -284,7 +284,7 @@ namespace Lantavia.UI.ViewModels.Reports.Dafater
             foreach (var row in lines)
             {
                 var fullHesab = row.Hesab;
-                var ghizKol = FindAncestorByLevel(fullHesab, HesabLevel.Kol);
+                var kol = FindAncestorByLevel(fullHesab, HesabLevel.Kol);
                 var moeen = FindAncestorByLevel(fullHesab, HesabLevel.Moein);
                 var sanad = row.Sanad;
 
@@ -294,8 +294,8 @@ namespace Lantavia.UI.ViewModels.Reports.Dafater
                 {
             sanad.ShomareSanad,
             eventDate,
-            ghizKol?.Code ?? "",
-            ghizKol?.Title ?? "",
+            kol?.Code ?? "",
+            kol?.Title ?? "",
             moeen?.Code ?? "",
             moeen?.Title ?? "",
             "\"" + sanad.SharhSanad + "\"",

@@ -10,10 +10,10 @@ namespace Lantavia.UI.Views.Help
         {
             InitializeComponent();
             DataContext = viewModel;
-            Loaded += UorW_LoadedAsync;
+            Loaded += View_LoadedAsync;
         }
 
-        private async void UorW_LoadedAsync(object sender, RoutedEventArgs e)
+        private async void View_LoadedAsync(object sender, RoutedEventArgs e)
         {
             if (DataContext is HelpViewModel vm)
             {

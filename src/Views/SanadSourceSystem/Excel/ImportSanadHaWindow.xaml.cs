@@ -190,7 +190,7 @@ namespace Lantavia.UI.Views.SanadSourceSystem.Excel
         {
             if (selectedsanad == null) return;
 
-            var sanad = selectedsanad.SSanad;
+            var sanad = selectedsanad.SanadModel;
             if (sanad == null) return;
 
             SelectedSanadRows.Clear();
@@ -218,7 +218,7 @@ namespace Lantavia.UI.Views.SanadSourceSystem.Excel
                 "تأیید حذف", MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
             {
-                var sanadToRemove = selectedsanad.SSanad;
+                var sanadToRemove = selectedsanad.SanadModel;
                 if (sanadToRemove != null)
                     _allSanads.Remove(sanadToRemove);
                 UpdateSummary();

@@ -99,11 +99,11 @@ namespace Lantavia.Core.Models.UI
             set => SetProperty(ref _ekhtelaf, value);
         }
 
-        public Sanad SSanad { get; }
+        public Sanad SanadModel { get; }
 
         public SanadDisplay(Sanad model)
         {
-            SSanad = model;
+            SanadModel = model;
             Id = model.Id;
             ShomareSanad = model.ShomareSanad;
             ShomareSanadFinal = model.ShomareSanadFinal;

@@ -12,10 +12,10 @@ namespace Lantavia.UI.Views.Reports.Accounts
             InitializeComponent();
 
             DataContext = viewModel;
-            Loaded += UorW_LoadedAsync;
+            Loaded += View_LoadedAsync;
         }
 
-        private async void UorW_LoadedAsync(object sender, RoutedEventArgs e)
+        private async void View_LoadedAsync(object sender, RoutedEventArgs e)
         {
             if (DataContext is AccountsReportViewModel vm)
                 await vm.InitializeAsync();

@@ -14,10 +14,10 @@ namespace Lantavia.UI.Views.Reports.Profit_LossAndMande
             InitializeComponent();
 
             DataContext = viewModel;
-            Loaded += UorW_LoadedAsync;
+            Loaded += View_LoadedAsync;
         }
 
-        private async void UorW_LoadedAsync(object sender, RoutedEventArgs e)
+        private async void View_LoadedAsync(object sender, RoutedEventArgs e)
         {
             if (DataContext is ProfitLossAndMandeViewModel vm)
                 await vm.InitializeAsync();

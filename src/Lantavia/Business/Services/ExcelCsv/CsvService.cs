@@ -124,14 +124,14 @@ namespace Lantavia.Business.Services.ExcelCsv
                 }
                 catch (Exception ex)
                 {
-                    string ex2 = $"خطا در ردیف {rowNumber}: {ex.Message}";
+                    string rowErrorMessage = $"خطا در ردیف {rowNumber}: {ex.Message}";
 
-                    errors.Add(ex2);
+                    errors.Add(rowErrorMessage);
 
                     progress?.Report((
                         percent: rowNumber,
                         message: null,
-                        warning: ex2,
+                        warning: rowErrorMessage,
                         error: null
                     ));
                 }

@@ -57,7 +57,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
             _serviceProvider = serviceProvider;
             _validator = validator;
 
-            AddCustomGroupCommand = new RelayCommand(AddCustomGroupAsync);
+            AddCustomGroupCommand = new RelayCommand(AddCustomGroup);
             CheckHesabsCommand = new AsyncRelayCommand(CheckAccountsAsync);
         }
 
@@ -167,7 +167,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
 
 
         #region Events for child nodes
-        private void OnAddChildRequestedAsync(HesabTreeItem parentNode)
+        private void OnAddChildRequested(HesabTreeItem parentNode)
         {
             if (parentNode == null) return;
 
@@ -452,7 +452,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
         }
 
 
-        private void AddCustomGroupAsync()
+        private void AddCustomGroup()
         {
             try
             {
@@ -539,7 +539,7 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
         #region Helper
         private void AttachNodeEvents(HesabTreeItem node)
         {
-            node.OnRequestAddChild += (parent) => OnAddChildRequestedAsync(parent);
+            node.OnRequestAddChild += (parent) => OnAddChildRequested(parent);
             node.OnRequestEdit += async (n) => await OnEditRequestedAsync(n);
             node.OnRequestDelete += async (n) => await OnDeleteRequestedAsync(n);
         }

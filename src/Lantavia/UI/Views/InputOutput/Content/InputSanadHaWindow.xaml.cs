@@ -223,7 +223,7 @@ namespace Lantavia.UI.Views.InputOutput.Content
 
             if (selectedsanad == null) return;
 
-            var sanad = selectedsanad.SSanad;
+            var sanad = selectedsanad.SanadModel;
 
             if (sanad == null) return;
 
@@ -248,7 +248,7 @@ namespace Lantavia.UI.Views.InputOutput.Content
             var result = MessageBox.Show("آیا مطمئن هستید که می‌خواهید این سند را حذف کنید؟", "تأیید حذف", MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (result == MessageBoxResult.Yes)
             {
-              var sanadtoremove = selectedsanad.SSanad;
+              var sanadtoremove = selectedsanad.SanadModel;
 
                 if (sanadtoremove != null)
                     _allSanads.Remove(sanadtoremove);
