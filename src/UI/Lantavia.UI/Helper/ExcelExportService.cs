@@ -557,7 +557,7 @@ namespace Lantavia.UI.ViewModels.Reports.Dafater
             return input;
         }
 
-        private static string AppendTodaySuffix1(string originalFilePath)
+        private static string AppendTodaySuffix(string originalFilePath)
         {
             if (string.IsNullOrWhiteSpace(originalFilePath))
                 return originalFilePath;

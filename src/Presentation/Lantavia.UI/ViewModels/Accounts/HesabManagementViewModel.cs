@@ -101,7 +101,7 @@ namespace Lantavia.UI.ViewModels.Accounts
             OpenDisplayHesabTreeCommand = new RelayCommand<Window>(
                 async parent => await OpenDisplayHesabTreeAsync(parent));
             LoadSampleTree1Command = new RelayCommand<Window>(
-                async parent => await LoadSampleTree1(parent));
+                async parent => await LoadSampleTree(parent));
             ChoicePathTreeFileCommand = new RelayCommand(SelectJsonFilePath);
             ReadTreeFileCommand = new AsyncRelayCommand(ReadTreeFile);
             SelectExcelFileCommand = new RelayCommand(SelectExcelFile);
@@ -128,7 +128,7 @@ namespace Lantavia.UI.ViewModels.Accounts
             WindowSizeHelper.CenterWindowOnOwner(window);
             window.ShowDialog();
         }
-        private async Task LoadSampleTree1(Window parent)
+        private async Task LoadSampleTree(Window parent)
         {
             string jsonDir = AppDomain.CurrentDomain.BaseDirectory;
             string folderPath = Path.Combine(jsonDir, "UI", "Resources","HesabTreeTemplates");
