@@ -84,7 +84,6 @@ public partial class DateInShamsi : UserControl
         int hour = persianCalendar.GetHour(miladiDate);
         int minute = persianCalendar.GetMinute(miladiDate);
         int second = persianCalendar.GetSecond(miladiDate);
-        JalaliDateTime dateTime = new JalaliDateTime(year, month, day, hour, minute);
-        return dateTime;
+        return new JalaliDateTime(year, month, day, hour, minute);
     }
 }

@@ -126,14 +126,13 @@ public class SanadPdfDocument
     /// </summary>
     private PdfPCell CreateCell(string? text, Font font, BaseColor? background = null)
     {
-        var cell = new PdfPCell(new Phrase(text ?? "", font))
+        return new PdfPCell(new Phrase(text ?? "", font))
         {
             HorizontalAlignment = Element.ALIGN_CENTER,
             VerticalAlignment = Element.ALIGN_MIDDLE,
             Padding = 5,
             BackgroundColor = background ?? BaseColor.White
         };
-        return cell;
     }
 
     #endregion

@@ -394,9 +394,7 @@ namespace Lantavia.Business.Services
             progress?.Report((50, "در حال تبدیل اکسل به سند...", null, null));
             await Task.Yield();
 
-            var sanadList = await GenerateSanadListFromExcelDataWithProgressBar(excelRows, allHesabs, _appState.CurrentCompanyId, _appState.CurrentFinancialYearId, progress);
-
-            return sanadList;
+            return await GenerateSanadListFromExcelDataWithProgressBar(excelRows, allHesabs, _appState.CurrentCompanyId, _appState.CurrentFinancialYearId, progress);
         }
 
         public async Task<List<Sanad>> GenerateSanadListFromExcelDataWithProgressBar(

@@ -303,7 +303,7 @@ namespace Lantavia.Business.Services
                              .Where(s => s.CompanyId == sanad.CompanyId &&
                                          s.FinancialYearId == sanad.FinancialYearId &&
                                          s.ShomareSanadFinal.HasValue)
-                             .MaxAsync(s => (int?)s.ShomareSanadFinal) ?? 0;
+                             .MaxAsync(s => s.ShomareSanadFinal) ?? 0;
                 sanad.ShomareSanadFinal = maxSeq + 1;
 
                 // 7️⃣ تغییر وضعیت سند

@@ -89,7 +89,7 @@ namespace Lantavia.UI.Helper.PdfNew
         private static PdfPCell CreateCell(string? text, Font? font, bool isHeader = false, BaseColor? background = null, float padding = 5f, int alignment = Element.ALIGN_LEFT, bool wrap = true)
         {
             var phrase = new Phrase(text ?? "", font ?? FontFactory.GetFont("Helvetica", 9));
-            var cell = new PdfPCell(phrase)
+            return new PdfPCell(phrase)
             {
                 HorizontalAlignment = alignment,
                 VerticalAlignment = Element.ALIGN_MIDDLE,
@@ -98,7 +98,6 @@ namespace Lantavia.UI.Helper.PdfNew
                 Border = Rectangle.BOX,
                 NoWrap = !wrap
             };
-            return cell;
         }
 
         private static int ResolveAlignment<T>(PdfTableColumn<T> col, PdfTableDescriptor<T> descriptor)

@@ -110,14 +110,13 @@ public class TrialBalance2ColPdfDocument
 
     private PdfPCell CreateCell(string? text, Font font, BaseColor? background = null)
     {
-        PdfPCell cell = new PdfPCell(new Phrase(text ?? "", font))
+        return new PdfPCell(new Phrase(text ?? "", font))
         {
             HorizontalAlignment = Element.ALIGN_CENTER,
             VerticalAlignment = Element.ALIGN_MIDDLE,
             Padding = 5,
             BackgroundColor = background ?? BaseColor.White
         };
-        return cell;
     }
 
     #endregion

@@ -173,7 +173,7 @@ namespace Lantavia.UI.ViewModels.Reports
 
                     return new RizAsnadMali
                     {
-                        ShomareSanad = sanad?.ShomareSanad?.ToString() ?? "",
+                        ShomareSanad = sanad?.ShomareSanad ?? "",
                         Code = hesab?.Code ?? "",
                         HesabPath = fullPath,
                         MablaghBedehkar = r.MablaghBedehkar,
@@ -243,13 +243,12 @@ namespace Lantavia.UI.ViewModels.Reports
                 {
                     var hesab = r.Hesab;
                     var sanad = r.Sanad;
-                    var fullPath = hesab?.FullPath ?? "";
 
                     return new RizAsnadMali
                     {
                         ShomareSanad = sanad?.ShomareSanad ?? "",
                         Code = hesab?.Code ?? "",
-                        HesabPath = fullPath,
+                        HesabPath = hesab?.FullPath ?? "",
                         MablaghBedehkar = r.MablaghBedehkar,
                         MablaghBestankar = r.MablaghBestankar,
                         TarikhSanadUnix = sanad?.TarikhSanadUnix ?? 0,

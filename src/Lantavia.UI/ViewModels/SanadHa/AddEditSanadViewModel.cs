@@ -334,8 +334,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
                 }
             };
             // 👇 پر کردن ویوی صحیح
-            var view = new AddEditRadifView { DataContext = AddEditRadifViewModel };
-            DialogContentViewModel = view;
+            DialogContentViewModel = new AddEditRadifView { DataContext = AddEditRadifViewModel };
             IsDialogOpen = true;
         }
 
@@ -357,8 +356,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
                 }
             };
             // 👇 پر کردن ویوی صحیح
-            var view = new AddEditRadifView { DataContext = AddEditRadifViewModel };
-            DialogContentViewModel = view;
+            DialogContentViewModel = new AddEditRadifView { DataContext = AddEditRadifViewModel };
             IsDialogOpen = true;
         }
 

@@ -298,13 +298,11 @@ namespace Lantavia.UI.ViewModels.Setting
         {
             if (e.PropertyName == nameof(_appState.CurrentCompanyId))
             {
-                var Company = await _companyService.GetByIdAsync(_appState.CurrentCompanyId,true);
-                CurrentCompany = Company;
+                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId,true);
             }
             else if (e.PropertyName == nameof(_appState.CurrentFinancialYearId))
             {
-                var FinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId,true);
-                CurrentFinancialYear = FinancialYear;
+                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId,true);
             }
         }
     }

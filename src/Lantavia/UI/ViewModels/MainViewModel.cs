@@ -221,8 +221,7 @@ namespace Lantavia.UI.ViewModels
                 CurrentCompanyChoiceWindow companywindow = _serviceProvider.GetRequiredService<CurrentCompanyChoiceWindow>();
                 companywindow = (CurrentCompanyChoiceWindow)WindowSizeHelper.SetLocation(companywindow, System.Windows.Application.Current.MainWindow);
                 await companywindow.InitializeAsync();
-                var ch = companywindow.ShowDialog();
-                if (ch == false)
+                if (companywindow.ShowDialog() == false)
                 {
                     return;
                 }
@@ -240,8 +239,7 @@ namespace Lantavia.UI.ViewModels
             financialYearwindow.TitleText = "انتخاب سال مالی جاری";
             financialYearwindow.SubTitleText = "سال مالی‌ای را انتخاب کنید که اسناد حسابداری، گزارش‌ها و درخت حساب‌ها مربوط به آن است.";
             await financialYearwindow.InitializeAsync();
-            var cyh = financialYearwindow.ShowDialog();
-            if (cyh == true)
+            if (financialYearwindow.ShowDialog() == true)
             {
                 Content = new DashboardView();
                 _appState.CurrentFinancialYearId = financialYearwindow.SelectedFinancialYear.Id;
@@ -266,8 +264,7 @@ namespace Lantavia.UI.ViewModels
             companywindow.TitleText = "انتخاب شرکت فعال";
             companywindow.SubTitleText = "شرکتی را انتخاب کنید که از این پس کلیه اسناد، گزارش‌ها و عملیات مالی بر اساس آن انجام می‌شود.";
             await companywindow.InitializeAsync();
-            var ch = companywindow.ShowDialog();
-            if (ch == true)
+            if (companywindow.ShowDialog() == true)
             {
                 Content = new DashboardView();
                 int oldCompanyId = _appState.CurrentCompanyId;
@@ -287,8 +284,7 @@ namespace Lantavia.UI.ViewModels
                 financialYearwindow.TitleText = "انتخاب سال مالی جاری";
                 financialYearwindow.SubTitleText = "سال مالی‌ای را انتخاب کنید که اسناد حسابداری، گزارش‌ها و درخت حساب‌ها مربوط به آن است.";
                 await financialYearwindow.InitializeAsync(companywindow.SelectedCompany.Id);
-                var cyh = financialYearwindow.ShowDialog();
-                if (cyh == true)
+                if (financialYearwindow.ShowDialog() == true)
                 {
                     _appState.CurrentCompanyId = companywindow.SelectedCompany.Id;
                     _appState.CurrentFinancialYearId = financialYearwindow.SelectedFinancialYear.Id;
@@ -323,8 +319,7 @@ namespace Lantavia.UI.ViewModels
                 CurrentCompanyChoiceWindow companywindow = _serviceProvider.GetRequiredService<CurrentCompanyChoiceWindow>();
                 companywindow = (CurrentCompanyChoiceWindow)WindowSizeHelper.SetLocation(companywindow, System.Windows.Application.Current.MainWindow);
                 await companywindow.InitializeAsync();
-                var ch = companywindow.ShowDialog();
-                if (ch == false)
+                if (companywindow.ShowDialog() == false)
                 {
                     return;
                 }
@@ -344,8 +339,7 @@ namespace Lantavia.UI.ViewModels
                 CurrentCompanyChoiceWindow companywindow = _serviceProvider.GetRequiredService<CurrentCompanyChoiceWindow>();
                 companywindow = (CurrentCompanyChoiceWindow)WindowSizeHelper.SetLocation(companywindow, System.Windows.Application.Current.MainWindow);
                 await companywindow.InitializeAsync();
-                var ch = companywindow.ShowDialog();
-                if (ch == false)
+                if (companywindow.ShowDialog() == false)
                 {
                     return;
                 }
@@ -362,8 +356,7 @@ namespace Lantavia.UI.ViewModels
                 CurrentFinancialYearChoiceWindow financialYearwindow = _serviceProvider.GetRequiredService<CurrentFinancialYearChoiceWindow>();
                 financialYearwindow = (CurrentFinancialYearChoiceWindow)WindowSizeHelper.SetLocation(financialYearwindow, System.Windows.Application.Current.MainWindow);
                 await financialYearwindow.InitializeAsync();
-                var cyh = financialYearwindow.ShowDialog();
-                if (cyh == false)
+                if (financialYearwindow.ShowDialog() == false)
                 {
                     return;
                 }
@@ -479,8 +472,7 @@ namespace Lantavia.UI.ViewModels
                 CurrentCompanyChoiceWindow companyWindow = _serviceProvider.GetRequiredService<CurrentCompanyChoiceWindow>();
                 companyWindow = (CurrentCompanyChoiceWindow)WindowSizeHelper.SetLocation(companyWindow, System.Windows.Application.Current.MainWindow);
                 await companyWindow.InitializeAsync();
-                var ch = companyWindow.ShowDialog();
-                if (ch == false)
+                if (companyWindow.ShowDialog() == false)
                 {
                     return false;
                 }
@@ -496,8 +488,7 @@ namespace Lantavia.UI.ViewModels
                 CurrentFinancialYearChoiceWindow financialYearWindow = _serviceProvider.GetRequiredService<CurrentFinancialYearChoiceWindow>();
                 financialYearWindow = (CurrentFinancialYearChoiceWindow)WindowSizeHelper.SetLocation(financialYearWindow, System.Windows.Application.Current.MainWindow);
                 await financialYearWindow.InitializeAsync();
-                var cyh = financialYearWindow.ShowDialog();
-                if (cyh == false)
+                if (financialYearWindow.ShowDialog() == false)
                 {
                     return false;
                 }
@@ -522,8 +513,7 @@ namespace Lantavia.UI.ViewModels
                 CurrentCompanyChoiceWindow companyWindow = _serviceProvider.GetRequiredService<CurrentCompanyChoiceWindow>();
                 companyWindow = (CurrentCompanyChoiceWindow)WindowSizeHelper.SetLocation(companyWindow, System.Windows.Application.Current.MainWindow);
                 await companyWindow.InitializeAsync();
-                var ch = companyWindow.ShowDialog();
-                if (ch == false)
+                if (companyWindow.ShowDialog() == false)
                 {
                     return false;
                 }
@@ -547,14 +537,12 @@ namespace Lantavia.UI.ViewModels
             //ویرایش کمپانی
             if (e.PropertyName == nameof(_appState.CurrentCompanyId))
             {
-                MyCompany Company = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, true);
-                CurrentCompany = Company;
+                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, true);
             }
             //ویرایش سال مالی
             else if (e.PropertyName == nameof(_appState.CurrentFinancialYearId))
             {
-                FinancialYear FinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, true);
-                CurrentFinancialYear = FinancialYear;
+                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, true);
             }
         }
         #endregion

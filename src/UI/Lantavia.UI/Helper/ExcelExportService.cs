@@ -54,8 +54,7 @@ namespace Lantavia.UI.ViewModels.Reports.Dafater
                     : errorList;
                 throw new InvalidOperationException("خطاهای اعتبارسنجی در خروجی اکسل:\n" + message);
             }
-            var fileName = GenerateFileNameWithEndDate(filePath, toDate);
-            var finalPath = fileName;
+            var finalPath = GenerateFileNameWithEndDate(filePath, toDate);
 
             // تولید فایل اکسل
             await GenerateExcelFileAsync(finalPath, lines);
@@ -264,8 +263,7 @@ namespace Lantavia.UI.ViewModels.Reports.Dafater
                     "خطاهای اعتبارسنجی در خروجی CSV:\n" + message);
             }
 
-            var fileName = GenerateFileNameWithEndDate(filePath, toDate);
-            var finalPath = fileName;
+            var finalPath = GenerateFileNameWithEndDate(filePath, toDate);
 
             await ExportToCsvAsync(finalPath, lines);
 

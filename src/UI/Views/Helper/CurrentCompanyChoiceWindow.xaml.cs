@@ -127,8 +127,7 @@ namespace Lantavia.UI.Views.Helper
         public async Task InitializeAsync()
         {
             var companyList = await _companyService.GetAllAsync(false);
-            var _companyList = companyList.Select(c => new MyCompanyDisplay(c)).ToList();
-            Companies = new ObservableCollection<MyCompanyDisplay>(_companyList);
+            Companies = new ObservableCollection<MyCompanyDisplay>(companyList.Select(c => new MyCompanyDisplay(c)).ToList());
             FilteredCompanies = CollectionViewSource.GetDefaultView(Companies);
             FilteredCompanies.Filter = FilterCompanies;
             OnPropertyChanged(nameof(FilteredCompanies));

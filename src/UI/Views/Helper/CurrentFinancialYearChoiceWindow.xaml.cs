@@ -127,8 +127,7 @@ namespace Lantavia.UI.Views.Helper
         public async Task InitializeAsync()
         {
             var financialYears = await _financialYearService.GetAllAsync(_appState.CurrentCompanyId, false);
-            var _financialYearList = financialYears.Select(c => new FinancialYearDisplay(c)).ToList();
-            FinancialYears = new ObservableCollection<FinancialYearDisplay>(_financialYearList);
+            FinancialYears = new ObservableCollection<FinancialYearDisplay>(financialYears.Select(c => new FinancialYearDisplay(c)).ToList());
             FilteredFinancialYears = CollectionViewSource.GetDefaultView(FinancialYears);
             FilteredFinancialYears.Filter = FilterFinancialYears;
             OnPropertyChanged(nameof(FilteredFinancialYears));
@@ -138,8 +137,7 @@ namespace Lantavia.UI.Views.Helper
         public async Task InitializeAsync(int companyId)
         {
             var financialYears = await _financialYearService.GetAllAsync(companyId, false);
-            var _financialYearList = financialYears.Select(c => new FinancialYearDisplay(c)).ToList();
-            FinancialYears = new ObservableCollection<FinancialYearDisplay>(_financialYearList);
+            FinancialYears = new ObservableCollection<FinancialYearDisplay>(financialYears.Select(c => new FinancialYearDisplay(c)).ToList());
             FilteredFinancialYears = CollectionViewSource.GetDefaultView(FinancialYears);
             FilteredFinancialYears.Filter = FilterFinancialYears;
             OnPropertyChanged(nameof(FilteredFinancialYears));

@@ -200,11 +200,8 @@ namespace Lantavia.UI.Views.SanadSourceSystem.Excel
                 SelectedSanadRows.Add(new SanadItemDisplay(row));
             }
 
-            double winWidth = this.ActualWidth;
-            double winHeight = this.ActualHeight;
-
-            DialogWidth = Math.Max(400, winWidth * 0.8);
-            DialogHeight = Math.Max(300, winHeight * 0.6);
+            DialogWidth = Math.Max(400, ActualWidth * 0.8);
+            DialogHeight = Math.Max(300, ActualHeight * 0.6);
 
             RootDialog.IsOpen = true;
         }

@@ -82,8 +82,7 @@ namespace Lantavia.Core.Models.UI
         {
             get
             {
-                var str = DateConverter.ConvertUnixToPersianDate(StartDateUnixMs);
-                return str;
+                return DateConverter.ConvertUnixToPersianDate(StartDateUnixMs);
             }
         }
 
@@ -91,8 +90,7 @@ namespace Lantavia.Core.Models.UI
         {
             get
             {
-                var str = DateConverter.ConvertUnixToPersianDate(EndDateUnixMs);
-                return str;
+                return DateConverter.ConvertUnixToPersianDate(EndDateUnixMs);
             }
         }
     }

@@ -145,14 +145,12 @@ namespace Lantavia.UI.ViewModels.SanadHa
         private async Task LoadAccountsAsync()
         {
             // لود حساب‌ها
-            var accounts = await _unitOfWork.Hesabs
+            AllAccounts = await _unitOfWork.Hesabs
                 .Query()
                 .Where(h => h.CompanyId == _appState.CurrentCompanyId &&
                            h.FinancialYearId == _appState.CurrentFinancialYearId)
                 .AsNoTracking()
                 .ToListAsync();
-
-            AllAccounts = accounts;
 
             CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
 

@@ -203,7 +203,7 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
 
         private IEnumerable<SanadItem> ApplyAdditionalFilters(IEnumerable<SanadItem> items, LedgerReportFilter filter)
         {
-            var result = items.AsEnumerable();
+            var result = items;
 
             if (filter.AmountFrom.HasValue || filter.AmountTo.HasValue)
             {

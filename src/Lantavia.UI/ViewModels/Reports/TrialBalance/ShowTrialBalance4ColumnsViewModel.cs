@@ -609,7 +609,7 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance
 
             try
             {
-                await ExcelService.CreateTrialBalance4ColExcelAsync(TrialBalance4ColItems.ToList());
+                await ExcelService.CreateTrialBalance4ColExcelAsync(TrialBalance4ColItems);
             }
             catch (Exception ex)
             {

@@ -747,7 +747,7 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance
             try
             {
                 await ExcelService.CreateTrialBalance6ColExcelAsync
-               (TrialBalance6ColItems_.ToList());
+               (TrialBalance6ColItems_);
             }
             catch (Exception ex)
             {

@@ -155,8 +155,7 @@ namespace Lantavia.UI.ViewModels.Accounts
                 Title = "انتخاب فایل درخت حساب",
                 InitialDirectory = string.Empty
             };
-            var mainWindow = Application.Current.MainWindow;
-            var result = openFileDialog.ShowDialog(mainWindow);
+            var result = openFileDialog.ShowDialog(Application.Current.MainWindow);
           
             if (result == true)
             {
@@ -174,13 +173,10 @@ namespace Lantavia.UI.ViewModels.Accounts
                 return;
             }
 
-            var folderPath = JsonFilePath;
-            var fileName = JsonFileName;
-
             var viewModel = AppBootstrapper.ServiceProvider.GetRequiredService<HesabTreeTemplateDisplayViewModel>();
             var window = new Views.Accounts.HesabTreeTemplateDisplayWindow();
-            viewModel.FileName = fileName;
-            viewModel.FolderPath = folderPath;
+            viewModel.FileName = JsonFileName;
+            viewModel.FolderPath = JsonFilePath;
             window.DataContext = viewModel;
             window.Owner = Application.Current.MainWindow;
 
@@ -198,8 +194,7 @@ namespace Lantavia.UI.ViewModels.Accounts
                 InitialDirectory = string.Empty
             };
 
-            var mainWindow = Application.Current.MainWindow;
-            var result = dlg.ShowDialog(mainWindow);
+            var result = dlg.ShowDialog(Application.Current.MainWindow);
           
             if (result == true)
             {

@@ -215,9 +215,7 @@ namespace Lantavia.UI.ViewModels.InputOutput.Content
                 InitialDirectory = string.Empty
             };
 
-            var owner = Application.Current.MainWindow;
-
-            if (dlg.ShowDialog(owner) == true)
+            if (dlg.ShowDialog(Application.Current.MainWindow) == true)
             {
                 ExcelFilePath = dlg.FileName;
                 OnPropertyChanged(nameof(ExcelFilePath));

@@ -232,11 +232,8 @@ namespace Lantavia.UI.Views.InputOutput.Content
                 SelectedSanadRows.Add(new SanadItemDisplay(item));
 
 
-            double actualWidth = this.ActualWidth;
-            double actualHeight = this.ActualHeight;
-
-            DialogWidth = Math.Max(400, actualWidth * 0.8);
-            DialogHeight = Math.Max(300, actualHeight * 0.6);
+            DialogWidth = Math.Max(400, ActualWidth * 0.8);
+            DialogHeight = Math.Max(300, ActualHeight * 0.6);
             RootDialog.IsOpen = true;
         }
 

@@ -230,8 +230,7 @@ namespace Lantavia.UI.ViewModels.InputOutput.Content
                 Title = "انتخاب فایل اکسل فروش",
                 InitialDirectory = string.Empty
             };
-            var mainWindow = Application.Current.MainWindow;
-            if (dlg.ShowDialog(mainWindow) == true)
+            if (dlg.ShowDialog(Application.Current.MainWindow) == true)
             {
                 ExcelFilePath = dlg.FileName;
                 OnPropertyChanged(nameof(ExcelFilePath));
