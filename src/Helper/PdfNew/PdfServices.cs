@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using iTextSharp.text;
 using Lantavia.Core.Models;
 using Lantavia.Core.Models.pdf;
 using Lantavia.Core.Models.Reports;
@@ -15,9 +16,9 @@ namespace Lantavia.UI.Helper.PdfNew
 
             var columns = new List<PdfTableColumn<Core.Models.UI.GardashHasabDisplay>>
                 {
-                    new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("شماره سند", x => x.ShomareSanad) { Alignment = 1 },
-                    new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("تاریخ سند", x => x.TarikhSanadShamsi) { Alignment = 1 },
-                    new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("شرح سند", x => x.SharhSanad) { Width = 2.0f, Alignment = 1 },
+                    new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("شماره سند", x => x.ShomareSanad) { Alignment = Element.ALIGN_CENTER },
+                    new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("تاریخ سند", x => x.TarikhSanadShamsi) { Alignment = Element.ALIGN_CENTER },
+                    new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("شرح سند", x => x.SharhSanad) { Width = 2.0f, Alignment = Element.ALIGN_CENTER },
                     new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>(" بدهکار", x => x.MablaghBedehkar) { Width = 1.2f, IsNumeric = true },
                     new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>(" بستانکار", x => x.MablaghBestankar) { Width = 1.2f, IsNumeric = true },
                     new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("مانده", x => x.Balance) { Width = 1.2f, IsNumeric = true },
@@ -25,8 +26,8 @@ namespace Lantavia.UI.Helper.PdfNew
                 };
             if (includOppositeHesab)
             {
-                columns.Add(new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("کد مقابل", x => x.OppositeHesabCode) { Alignment = 1 });
-                columns.Add(new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("عنوان مقابل", x => x.OppositeHesabTitle) { Width = 1.6f, Alignment = 1 });
+                columns.Add(new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("کد مقابل", x => x.OppositeHesabCode) { Alignment = Element.ALIGN_CENTER });
+                columns.Add(new PdfTableColumn<Core.Models.UI.GardashHasabDisplay>("عنوان مقابل", x => x.OppositeHesabTitle) { Width = 1.6f, Alignment = Element.ALIGN_CENTER });
             }
             var builder = new PdfBuilder<Core.Models.UI.GardashHasabDisplay>(
                 items,
@@ -49,8 +50,8 @@ namespace Lantavia.UI.Helper.PdfNew
             };
             var columns = new[]
                         {
-                    new PdfTableColumn<Core.Models.AccountBalanceItem>("کد حساب", x => x.Code) { Alignment = 1 },
-                    new PdfTableColumn<Core.Models.AccountBalanceItem>("عنوان حساب", x => x.Title) { Width = 2.4f, Alignment = 1 },
+                    new PdfTableColumn<Core.Models.AccountBalanceItem>("کد حساب", x => x.Code) { Alignment = Element.ALIGN_CENTER },
+                    new PdfTableColumn<Core.Models.AccountBalanceItem>("عنوان حساب", x => x.Title) { Width = 2.4f, Alignment = Element.ALIGN_CENTER },
                     new PdfTableColumn<Core.Models.AccountBalanceItem>(" بدهکار", x => x.Bedehkar) { IsNumeric = true },
                     new PdfTableColumn<Core.Models.AccountBalanceItem>(" بستانکار", x => x.Bestankar) { IsNumeric = true },
                 };
@@ -69,9 +70,9 @@ namespace Lantavia.UI.Helper.PdfNew
             var settings = new PdfDocumentSettings { FileName = "سود-زیان", SummaryPairsPerRow = 0 };
             var columns = new[]
             {
-                    new PdfTableColumn<Core.Models.Reports.ProfitAndLoss>("کد حساب", x => x.Code) { Alignment = 1 },
-                    new PdfTableColumn<Core.Models.Reports.ProfitAndLoss>("مسیر کامل حساب", x => x.FullPath) { Width = 2.4f, Alignment = 1 },
-                    new PdfTableColumn<Core.Models.Reports.ProfitAndLoss>("سطح", x => x.Level) { Alignment = 1 },
+                    new PdfTableColumn<Core.Models.Reports.ProfitAndLoss>("کد حساب", x => x.Code) { Alignment = Element.ALIGN_CENTER },
+                    new PdfTableColumn<Core.Models.Reports.ProfitAndLoss>("مسیر کامل حساب", x => x.FullPath) { Width = 2.4f, Alignment = Element.ALIGN_CENTER },
+                    new PdfTableColumn<Core.Models.Reports.ProfitAndLoss>("سطح", x => x.Level) { Alignment = Element.ALIGN_CENTER },
                     new PdfTableColumn<Core.Models.Reports.ProfitAndLoss>("درآمد", x => x.Income) { IsNumeric = true },
                     new PdfTableColumn<Core.Models.Reports.ProfitAndLoss>("هزینه", x => x.Expense) { IsNumeric = true },
                     new PdfTableColumn<Core.Models.Reports.ProfitAndLoss>("سود / زیان", x => x.Net) { IsNumeric = true },
@@ -94,9 +95,9 @@ namespace Lantavia.UI.Helper.PdfNew
             };
             var columns = new[]
             {
-                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("کد حساب", x => x.Code) { Alignment = 1 },
-                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("عنوان حساب", x => x.Title) { Width = 2.4f, Alignment = 1 },
-                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("سطح", x => x.Level) { Alignment = 1 },
+                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("کد حساب", x => x.Code) { Alignment = Element.ALIGN_CENTER },
+                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("عنوان حساب", x => x.Title) { Width = 2.4f, Alignment = Element.ALIGN_CENTER },
+                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("سطح", x => x.Level) { Alignment = Element.ALIGN_CENTER },
                     new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("مانده پایان بدهکار", x => x.ClosingBedehkar) { IsNumeric = true },
                     new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("مانده پایان بستانکار", x => x.ClosingBestankar) { IsNumeric = true }
                 };
@@ -120,9 +121,9 @@ namespace Lantavia.UI.Helper.PdfNew
             };
             var columns = new[]
             {
-                new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("کد حساب", x => x.Code) { Alignment = 1 },
-                new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("عنوان حساب", x => x.Title) { Width = 2.4f, Alignment = 1 },
-                new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("سطح", x => x.Level) { Alignment = 1 },
+                new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("کد حساب", x => x.Code) { Alignment = Element.ALIGN_CENTER },
+                new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("عنوان حساب", x => x.Title) { Width = 2.4f, Alignment = Element.ALIGN_CENTER },
+                new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("سطح", x => x.Level) { Alignment = Element.ALIGN_CENTER },
                 new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("مانده ابتدای بدهکار", x => x.OpeningBedehkar) { IsNumeric = true },
                 new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("مانده ابتدای بستانکار", x => x.OpeningBestankar) { IsNumeric = true },
                 new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("گردش بدهکار", x => x.CurrentPeriodBedehkar) { IsNumeric = true },
@@ -151,9 +152,9 @@ namespace Lantavia.UI.Helper.PdfNew
             };
             var columns = new[]
             {
-                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("کد حساب", x => x.Code) { Alignment = 1 },
-                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("عنوان حساب", x => x.Title) { Width = 2.4f, Alignment = 1 },
-                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("سطح", x => x.Level) { Alignment = 1 },
+                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("کد حساب", x => x.Code) { Alignment = Element.ALIGN_CENTER },
+                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("عنوان حساب", x => x.Title) { Width = 2.4f, Alignment = Element.ALIGN_CENTER },
+                    new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("سطح", x => x.Level) { Alignment = Element.ALIGN_CENTER },
                     new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("مانده ابتدای بدهکار", x => x.OpeningBedehkar) { IsNumeric = true },
                     new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("مانده ابتدای بستانکار", x => x.OpeningBestankar) { IsNumeric = true },
                     new PdfTableColumn<Core.Models.Reports.TrialBalance6Col>("گردش بدهکار", x => x.CurrentPeriodBedehkar) { IsNumeric = true },

@@ -138,7 +138,7 @@ namespace Lantavia.Business.Services
                         CreatedBy = "MigrationService",
                         CreatedDate = DateTime.Now,
                         FullPath = oldKol.Title?.Trim(),
-                        LevelDepth = 1
+                        LevelDepth = (int)HesabLevel.Kol
                     };
                     await hesabRepo.AddAsync(kol);
                     kolMap[oldKol.Id] = kol;
@@ -169,7 +169,7 @@ namespace Lantavia.Business.Services
                             CreatedBy = "MigrationService",
                             CreatedDate = DateTime.Now,
                             FullPath = parentKol.FullPath + "/" + oldMoein.Title?.Trim(),
-                            LevelDepth = 2
+                            LevelDepth = (int)HesabLevel.Moein
                         };
                         await hesabRepo.AddAsync(moein);
                         moeinMap[oldMoein.Id] = moein;
@@ -207,7 +207,7 @@ namespace Lantavia.Business.Services
                                 CreatedBy = "MigrationService",
                                 CreatedDate = DateTime.Now,
                                 FullPath = parentMoein.FullPath + "/" + oldTafsili.Title?.Trim(),
-                                LevelDepth = 3
+                                LevelDepth = (int)HesabLevel.Tafsili
                             };
                             await hesabRepo.AddAsync(tafsili);
                             tafsiliMap[oldTafsili.Id] = tafsili;

@@ -81,7 +81,7 @@ namespace Lantavia.UI.Helper.Pdf
                 table.SetWidths(widths);
 
                 // ---------- سرستون ----------
-                foreach (var c in levelColumns) table.AddCell(CreateCell(c, boldFont, BaseColor.LightGray, align: 1));
+                foreach (var c in levelColumns) table.AddCell(CreateCell(c, boldFont, BaseColor.LightGray, align: Element.ALIGN_CENTER));
 
                 // ---------- محتوای درخت ----------
                 foreach (var group in _groups.OrderBy(g => g.IsSystemGroup ? 0 : 1).ThenBy(g => g.Order))
@@ -120,8 +120,8 @@ namespace Lantavia.UI.Helper.Pdf
             var titleTable = new PdfPTable(1) { RunDirection = PdfWriter.RUN_DIRECTION_RTL, WidthPercentage = 100 };
             var titleCell = new PdfPCell(new Phrase("درخت حساب‌ها", titleFont))
             {
-                HorizontalAlignment = 1,
-                Border = 0,
+                HorizontalAlignment = Element.ALIGN_CENTER,
+                Border = Rectangle.NO_BORDER,
                 PaddingBottom = 10
             };
             titleTable.AddCell(titleCell);

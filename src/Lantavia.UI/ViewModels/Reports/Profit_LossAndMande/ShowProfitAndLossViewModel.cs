@@ -287,8 +287,8 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
                 .Where(r =>
                     r.Sanad.CompanyId == companyId &&
                     r.Sanad.FinancialYearId == financialYearId &&
-                    (int)r.Sanad.NoeSanad != 2 &&
-                    (IncludeClosingSanad || (int)r.Sanad.NoeSanad != 3) && // 3 = سند اختتامي
+                    r.Sanad.NoeSanad != NoeSanadEnum.Opening &&
+                    (IncludeClosingSanad || r.Sanad.NoeSanad != NoeSanadEnum.Closing) && // 3 = سند اختتامي
                     r.Sanad.TarikhSanadUnix >= fromUnix &&
                     r.Sanad.TarikhSanadUnix <= toUnix &&
                     r.Hesab.IsActive &&

@@ -295,7 +295,7 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance;
                     .ThenInclude(pp => pp.ParentAccount)  // برای پیدا کردن Kol از Tafsili
                     .Where(r => r.Sanad.CompanyId == companyId &&
                                 r.Sanad.FinancialYearId == financialYearId
-                                && (IncludeClosingSanad || (int)r.Sanad.NoeSanad != 3)
+                                && (IncludeClosingSanad || r.Sanad.NoeSanad != NoeSanadEnum.Closing)
                                 && r.Sanad.TarikhSanadUnix <= ToDateUnix);
                 var items = await itemsQuery.ToListAsync();
 
@@ -305,7 +305,7 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance;
                     Row = r,
                     Kol = GetAncestorByLevel(r.Hesab, HesabLevel.Kol) ?? (r.Hesab.Level == HesabLevel.Kol ? r.Hesab : null),
                     Moein = GetAncestorByLevel(r.Hesab, HesabLevel.Moein) ?? (r.Hesab.Level == HesabLevel.Moein ? r.Hesab : null),
-                    Tafsili = (int)r.Hesab.Level >= 3 ? r.Hesab : null
+                    Tafsili = r.Hesab.Level >= HesabLevel.Tafsili ? r.Hesab : null
                 }).ToList();
 
                 // گام ۳: گروه‌بندی و تجمیع بر اساس سطح

@@ -53,7 +53,7 @@ namespace Lantavia.UI.Helper.Pdf.TrialBalance
                 FromDateUnix = fromDateUnix,
                 ToDateUnix = toDateUnix,
                 Title = "تراز آزمایشی چهار ستونی",
-                HeaderFont = new iTextSharp.text.Font(vazirFont, 9, 0)
+                HeaderFont = new iTextSharp.text.Font(vazirFont, 9, iTextSharp.text.Font.NORMAL)
             };
 
             document.Open();
