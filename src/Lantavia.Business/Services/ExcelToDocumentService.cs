@@ -169,7 +169,7 @@ namespace Lantavia.Business.Services
             List<ExcelRowData2col> excelData,
             ExcelHesabInfo2col hesabInfo,
             bool isForSales = true,
-    IProgress<(int percent, string currentStepMessage, string warningMessage, string stepTitle)> progress = null)
+    IProgress<(int percent, string currentStepMessage, string warningMessage, string errorMessage)> progress = null)
         {
             var sanadList = new List<Sanad>();
             var warnings = new List<string>();
@@ -337,7 +337,7 @@ namespace Lantavia.Business.Services
             string filePath,
             ExcelColumnMapping2col mapping,
             ExcelHesabInfo2col _hesabInfo,
-            IProgress<(int percent, string currentStepMessage, string warningMessage, string stepTitle)> progress = null,
+            IProgress<(int percent, string currentStepMessage, string warningMessage, string errorMessage)> progress = null,
             bool isFromSales=true)
         {
             if (string.IsNullOrWhiteSpace(filePath))
@@ -373,7 +373,7 @@ namespace Lantavia.Business.Services
         string filePath,
         ExcelColumnMappingModel mapping,
         List<Hesab> allHesabs,
-        IProgress<(int percent, string currentStepMessage, string warningMessage, string stepTitle)> progress = null)
+        IProgress<(int percent, string currentStepMessage, string warningMessage, string errorMessage)> progress = null)
         {
             if (string.IsNullOrWhiteSpace(filePath))
                 throw new ArgumentException("مسیر فایل اکسل معتبر نیست.", nameof(filePath));
@@ -402,7 +402,7 @@ namespace Lantavia.Business.Services
             List<Hesab> allHesabs,
             int companyId,
             int financialYearId,
-            IProgress<(int percent, string currentStepMessage, string warningMessage, string stepTitle)> progress = null)
+            IProgress<(int percent, string currentStepMessage, string warningMessage, string errorMessage)> progress = null)
         {
             if (excelRows == null || !excelRows.Any()) throw new ArgumentException("لیست داده‌های اکسل خالی است.");
             var result = new List<Sanad>();

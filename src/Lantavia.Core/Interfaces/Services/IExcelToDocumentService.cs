@@ -8,7 +8,7 @@ namespace Lantavia.Core.Interfaces.Services
 {
     public interface IExcelToDocumentService
     {
-        Task<List<Sanad>> MakeSanadFromExcel2colWithProgressBarAsync(string filePath, ExcelColumnMapping2col mapping, ExcelHesabInfo2col _hesabInfo, IProgress<(int percent, string currentStepMessage, string warningMessage, string stepTitle)>? progress = null,  bool isFromSales = true);
-        Task<List<Sanad>> MakeSanadFromExcelWithProgressBarAsync(string filePath, ExcelColumnMappingModel mapping, List<Hesab> allHesabs, IProgress<(int percent, string currentStepMessage, string warningMessage, string stepTitle)>? progress = null);
+        Task<List<Sanad>> MakeSanadFromExcel2colWithProgressBarAsync(string filePath, ExcelColumnMapping2col mapping, ExcelHesabInfo2col _hesabInfo, IProgress<(int percent, string currentStepMessage, string warningMessage, string errorMessage)>? progress = null,  bool isFromSales = true);
+        Task<List<Sanad>> MakeSanadFromExcelWithProgressBarAsync(string filePath, ExcelColumnMappingModel mapping, List<Hesab> allHesabs, IProgress<(int percent, string currentStepMessage, string warningMessage, string errorMessage)>? progress = null);
     }
 }

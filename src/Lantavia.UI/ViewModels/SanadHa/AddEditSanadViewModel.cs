@@ -27,7 +27,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
         private AddEditRadifViewModel _addEditRadifViewModel;
         private bool _isDialogOpen;
         private bool _isEditMode;
-        private object _dialogContentViewModel;
+        private object _currentDialogContent;
         private decimal _totalBedehkar;
         private decimal _totalBestankar;
 
@@ -195,10 +195,10 @@ namespace Lantavia.UI.ViewModels.SanadHa
 
         #region Computed Totals
 
-        public object DialogContentViewModel
+        public object CurrentDialogContent
         {
-            get => _dialogContentViewModel;
-            set => SetProperty(ref _dialogContentViewModel, value);
+            get => _currentDialogContent;
+            set => SetProperty(ref _currentDialogContent, value);
         }
 
         /// <summary>
@@ -334,7 +334,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
                 }
             };
             // 👇 پر کردن ویوی صحیح
-            DialogContentViewModel = new AddEditRadifView { DataContext = AddEditRadifViewModel };
+            CurrentDialogContent = new AddEditRadifView { DataContext = AddEditRadifViewModel };
             IsDialogOpen = true;
         }
 
@@ -356,7 +356,7 @@ namespace Lantavia.UI.ViewModels.SanadHa
                 }
             };
             // 👇 پر کردن ویوی صحیح
-            DialogContentViewModel = new AddEditRadifView { DataContext = AddEditRadifViewModel };
+            CurrentDialogContent = new AddEditRadifView { DataContext = AddEditRadifViewModel };
             IsDialogOpen = true;
         }
 

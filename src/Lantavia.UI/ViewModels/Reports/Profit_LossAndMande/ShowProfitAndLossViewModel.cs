@@ -273,7 +273,7 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
                 return false;
             }
 
-            var queryWithTracking = _unitOfWork.SanadItems.Query(asNoTracking: true)
+            var sanadItemsQuery = _unitOfWork.SanadItems.Query(asNoTracking: true)
                 .AsNoTracking()
                 .Include(r => r.Sanad)
                 .Include(r => r.Hesab)
@@ -283,7 +283,7 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
                         .ThenInclude(p => p.ParentAccount);
 
             // ==================== ۳. واکشی رکوردها ====================
-            var allRows = await queryWithTracking
+            var allRows = await sanadItemsQuery
                 .Where(r =>
                     r.Sanad.CompanyId == companyId &&
                     r.Sanad.FinancialYearId == financialYearId &&
@@ -436,8 +436,8 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
                 return;
             }
             // ==================== ۱. واکشی داده از متد محاسبه کننده دقیق UI ====================
-            var getProfitAndLoss = await GetProfitAndLossOptimizedAsync(FromDateUnix, ToDateUnix);
-            if (getProfitAndLoss == null || !getProfitAndLoss.Any())
+            var profitAndLossItems = await GetProfitAndLossOptimizedAsync(FromDateUnix, ToDateUnix);
+            if (profitAndLossItems == null || !profitAndLossItems.Any())
             {
                 MessageBox.Show("هیچ داده‌ای برای خروجی گرفتن وجود ندارد.", "هشدار", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;
@@ -455,7 +455,7 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
                     ToDate = ToDateUnix
                 };
 
-                PdfServices.CreateProfitAndLossPdf(getProfitAndLoss, headerInfo);
+                PdfServices.CreateProfitAndLossPdf(profitAndLossItems, headerInfo);
             }
             catch (Exception ex)
             {
@@ -476,8 +476,8 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
             }
 
             // ==================== ۱. واکشی داده از متد محاسبه کننده دقیق UI ====================
-            var getProfitAndLoss = await GetProfitAndLossOptimizedAsync(FromDateUnix, ToDateUnix);
-            if (getProfitAndLoss == null || !getProfitAndLoss.Any())
+            var profitAndLossItems = await GetProfitAndLossOptimizedAsync(FromDateUnix, ToDateUnix);
+            if (profitAndLossItems == null || !profitAndLossItems.Any())
             {
                 CMessageBox.Show("هیچ داده‌ای برای خروجی گرفتن وجود ندارد.", "هشدار",
                     CMessageBoxButton.OK, "W");
@@ -487,7 +487,7 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
             // ==================== ۲. تولید فایل Excel ====================
             try
             {
-                await ExcelService.CreateProfitAndLossExcelAsync(getProfitAndLoss.ToList());
+                await ExcelService.CreateProfitAndLossExcelAsync(profitAndLossItems.ToList());
             }
             catch (Exception ex)
             {

@@ -378,10 +378,10 @@ private async Task GenerateTrialBalance2ColPdfAsync()
         return;
     }
     
-    var TrialBalance2ColItems_ = await GetTrialBalance2ColAsync();
+    var allItems = await GetTrialBalance2ColAsync();
     
     
-    if (TrialBalance2ColItems_ == null || !TrialBalance2ColItems_.Any())
+    if (allItems == null || !allItems.Any())
     {
         MessageBox.Show("هیچ داده‌ای برای خروجی گرفتن وجود ندارد.",
             "هشدار", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -392,9 +392,9 @@ private async Task GenerateTrialBalance2ColPdfAsync()
     {
         // تولید فایل PDF
         await PdfService.CreateTrialBalance2ColPdfAsync(
-            TrialBalance2ColItems_.ToList(),
-            TrialBalance2ColItems_.Sum(x => x.FinalBedehkar),
-            TrialBalance2ColItems_.Sum(x => x.FinalBestankar),
+            allItems.ToList(),
+            allItems.Sum(x => x.FinalBedehkar),
+            allItems.Sum(x => x.FinalBestankar),
             FromDateUnix,
             ToDateUnix,
         LevelFilter,
@@ -425,10 +425,10 @@ private async Task GenerateTrialBalance2ColExcelAsync()
         return;
     }
     
-    var TrialBalance2ColItems_ = await GetTrialBalance2ColAsync();
+    var allItems = await GetTrialBalance2ColAsync();
     
     
-    if (TrialBalance2ColItems_ == null || !TrialBalance2ColItems_.Any())
+    if (allItems == null || !allItems.Any())
     {
         System.Windows.MessageBox.Show("هیچ داده‌ای برای خروجی گرفتن وجود ندارد.",
                         "هشدار", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -438,7 +438,7 @@ private async Task GenerateTrialBalance2ColExcelAsync()
     try
     {
         await ExcelService.CreateTrialBalance2ColExcelAsync(
-            TrialBalance2ColItems_.ToList());
+            allItems.ToList());
     }
     catch (Exception ex)
     {

@@ -569,8 +569,8 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance
                 return;
             }
 
-            var TrialBalance4ColItems = await GetTrialBalance4ColAsync();
-            if (TrialBalance4ColItems == null || !TrialBalance4ColItems.Any())
+            var allItems = await GetTrialBalance4ColAsync();
+            if (allItems == null || !allItems.Any())
             {
                 MessageBox.Show("هیچ داده‌ای برای خروجی گرفتن وجود ندارد.", "هشدار", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -600,8 +600,8 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance
                 return;
             }
 
-            var TrialBalance4ColItems = await GetTrialBalance4ColAsync();
-            if (TrialBalance4ColItems == null || !TrialBalance4ColItems.Any())
+            var allItems = await GetTrialBalance4ColAsync();
+            if (allItems == null || !allItems.Any())
             {
                 MessageBox.Show("هیچ داده‌ای برای خروجی گرفتن وجود ندارد.", "هشدار", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
@@ -609,7 +609,7 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance
 
             try
             {
-                await ExcelService.CreateTrialBalance4ColExcelAsync(TrialBalance4ColItems);
+                await ExcelService.CreateTrialBalance4ColExcelAsync(allItems);
             }
             catch (Exception ex)
             {

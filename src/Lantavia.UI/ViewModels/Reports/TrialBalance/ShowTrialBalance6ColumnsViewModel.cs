@@ -670,8 +670,8 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance
             }
 
 
-            var TrialBalance6ColItems = await GetTrialBalance6ColAsync();
-            if (TrialBalance6ColItems == null || !TrialBalance6ColItems.Any())
+            var allItems = await GetTrialBalance6ColAsync();
+            if (allItems == null || !allItems.Any())
             {
                 MessageBox.Show(
                     "هیچ داده‌ای برای خروجی گرفتن وجود ندارد.",
@@ -698,20 +698,20 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance
                 {
                     headerInfo.Title = "تراز آزمایشی دو ستونی";
                     PdfServices.CreateTrialBalance2ColPdf(
-                        TrialBalance6ColItems,
+                        allItems,
                         headerInfo);
                 }
                 else if (CallFromWhich == "4Col")
                 {
                     headerInfo.Title = "تراز آزمایشی چهار ستونی";
                     PdfServices.CreateTrialBalance4ColPdf(
-                        TrialBalance6ColItems,
+                        allItems,
                         headerInfo);
                 }
                 else
                 {
                     PdfServices.CreateTrialBalance6ColPdf(
-                             TrialBalance6ColItems,
+                             allItems,
                              headerInfo);
                 }
             }
@@ -733,8 +733,8 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance
                 return;
             }
 
-            var TrialBalance6ColItems_ = await GetTrialBalance6ColAsync();
-            if (TrialBalance6ColItems_ == null || !TrialBalance6ColItems_.Any())
+            var allItems = await GetTrialBalance6ColAsync();
+            if (allItems == null || !allItems.Any())
             {
                 MessageBox.Show(
                     "هیچ داده‌ای برای خروجی گرفتن وجود ندارد.",
@@ -747,7 +747,7 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance
             try
             {
                 await ExcelService.CreateTrialBalance6ColExcelAsync
-               (TrialBalance6ColItems_);
+               (allItems);
             }
             catch (Exception ex)
             {
