@@ -466,20 +466,20 @@ namespace Lantavia.UI.ViewModels.Accounts.SabtHesab
                     {
                         try
                         {
-                        var newGroup = AddEditGroupviewModel.ToModel();
-                        int newId = await _accountGroupService.CreateAsync(newGroup, "Admin");
-                        var gNode = new HesabTreeItem
-                        {
-                            Title = newGroup.Name,
-                            IsRootGroup = false,
-                            AccountGroup = newGroup,
-                            Children = new ObservableCollection<HesabTreeItem>()
-                        };
-                        AttachNodeEvents(gNode);
-                        RootNodes.Add(gNode);
+                            var newGroup = AddEditGroupviewModel.ToModel();
+                            await _accountGroupService.CreateAsync(newGroup, "Admin");
+                            var gNode = new HesabTreeItem
+                            {
+                                Title = newGroup.Name,
+                                IsRootGroup = false,
+                                AccountGroup = newGroup,
+                                Children = new ObservableCollection<HesabTreeItem>()
+                            };
+                            AttachNodeEvents(gNode);
+                            RootNodes.Add(gNode);
 
-                        CMessageBox.Show($"گروه '{newGroup.Name}' ایجاد شد.",
-                            "موفق", CMessageBoxButton.OK, "S");
+                            CMessageBox.Show($"گروه '{newGroup.Name}' ایجاد شد.",
+                                "موفق", CMessageBoxButton.OK, "S");
                         }
                         catch (Exception ex)
                         {
