@@ -266,14 +266,6 @@ namespace Lantavia.UI.ViewModels.SanadHa
 
                 await _sanadService.DeleteAsync(sanadDisplay.Id);
 
-                // حذف از لیست نمایش
-                Sanads.Remove(sanadDisplay);
-
-                // بازسازی شماره ردیف بعد از حذف
-                int rowNumber = 1;
-                foreach (var s in Sanads)
-                    s.RowNumber = rowNumber++;
-
                 await LoadSanadsAsync();
 
                 CMessageBox.Show("سند با موفقیت حذف شد.", "حذف سند", CMessageBoxButton.OK, "I");
