@@ -63,19 +63,7 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
                 ValidateLeafAccountsMahiyat(allAccountIds, allAccounts, mainMahiyat, filter);
 
                 // Load sanad items with filters
-                var sanadItemQuery = _unitOfWork.SanadItems.Query(false)
-                    .Where(r => allAccountIds.Contains(r.HesabId) &&
-                               r.Sanad.CompanyId == filter.CompanyId &&
-                               r.Sanad.FinancialYearId == filter.FinancialYearId);
-
-                if (filter.OnlyApproved.GetValueOrDefault() || filter.SanadStatus.HasValue)
-                {
-                    var status = filter.SanadStatus ?? VaziatSanadEnum.Nahaee;
-                    sanadItemQuery = sanadItemQuery.Where(r => r.Sanad.VaziatSanad == status);
-                }
-
-                if (filter.SanadType.HasValue)
-                    sanadItemQuery = sanadItemQuery.Where(r => r.Sanad.NoeSanad == filter.SanadType.Value);
+                var sanadItemQuery = BuildSanadItemQuery(filter, allAccountIds);
 
                 if (filter.OppositeAccountId.HasValue)
                 {
