@@ -14,7 +14,7 @@ namespace Lantavia.UI.Helper
     {
         private readonly string DateUrl = "http://updates.example/update/Lantavia/DateTime.txt";
         private readonly string versionUrl = "http://updates.example/update/Lantavia/version.txt"; // یا هر جای دیگری که فایل نسخه را میزبانی می‌کنید
-        private readonly string installerUrl = "http://updates.example/update/Lantavia/Setup_Lantavia.exe";
+        private readonly string installerUrl = "https://updates.example/update/Lantavia/Setup_Lantavia.exe";
         private readonly string tempInstallerPath = Path.Combine(Path.GetTempPath(), "Lantavia_Update.exe");
 
         /// <summary>

@@ -154,16 +154,16 @@ namespace Lantavia.UI.ViewModels.Accounts
                 DateValidationManager.ShowMessage("خروجی Excel");
                 return;
             }
-            var flatList = await AccountTreeFlatBuilder.BuildAsync(_accountGroupService, _appState);
-
-            if (flatList == null || !flatList.Any())
-            {
-                MessageBox.Show("هیچ داده‌ای برای خروجی گرفتن وجود ندارد.", "هشدار", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                return;
-            }
-
             try
             {
+                var flatList = await AccountTreeFlatBuilder.BuildAsync(_accountGroupService, _appState);
+
+                if (flatList == null || !flatList.Any())
+                {
+                    MessageBox.Show("هیچ داده‌ای برای خروجی گرفتن وجود ندارد.", "هشدار", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    return;
+                }
+
                 await ExcelService.CreateAccountTreeFlatExcelAsync(flatList);
             }
             catch (Exception ex)

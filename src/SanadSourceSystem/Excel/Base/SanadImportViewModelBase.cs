@@ -92,21 +92,35 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem.Excel.Base
 
         private async void SetAppState()
         {
-            this.CurrentCompany = await this._companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
-            this.CurrentFinancialYear = await this._financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
+            try
+            {
+                this.CurrentCompany = await this._companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
+                this.CurrentFinancialYear = await this._financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
+            }
+            catch (Exception ex)
+            {
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
+            }
             this._appState.PropertyChanged -= AppState_PropertyChanged;
             this._appState.PropertyChanged += AppState_PropertyChanged;
         }
         private async void AppState_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "CurrentCompanyId")
+            try
             {
-                this.CurrentCompany = await this._companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
+                if (e.PropertyName == "CurrentCompanyId")
+                {
+                    this.CurrentCompany = await this._companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
 
+                }
+                else if (e.PropertyName == nameof(this._appState.CurrentFinancialYearId))
+                {
+                    this.CurrentFinancialYear = await this._financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
+                }
             }
-            else if (e.PropertyName == nameof(this._appState.CurrentFinancialYearId))
+            catch (Exception ex)
             {
-                this.CurrentFinancialYear = await this._financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
         }
         // تابع ناظر است و کارایی آن این است که قبل از عملیات اصلی پردازش اکسل چک کنیم که آیا شرایط لازم برای ذخیره سازی داده ها برقرار است یا خیر و در صورتی که برقرار باشد مراحل پردازش و سنداسازی را شروع می کند

@@ -94,7 +94,7 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
                     .ThenBy(r => r.Sanad.Id)
                     .ToList();
 
-                sanadItemsInRange = ApplyAdditionalFilters(sanadItemsInRange, filter).ToList();
+                var shownItems = ApplyAdditionalFilters(sanadItemsInRange, filter).ToHashSet();
 
                 // Group by Sanad for opposite account resolution
                 var groupSanadIds = allSanadItems.Select(x => x.SanadId).Distinct().ToList();
@@ -127,6 +127,8 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
                     cumulativeRawBalance += item.MablaghBedehkar - item.MablaghBestankar;
                     var display = CalculateDisplayBalance(cumulativeRawBalance, mainMahiyat);
 
+                    if (!shownItems.Contains(item))
+                        continue;
                     result.Add(CreateGardashDisplay(item, oppCode, oppTitle, display));
                 }
 
