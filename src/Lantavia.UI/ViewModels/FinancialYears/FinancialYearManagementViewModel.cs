@@ -294,16 +294,23 @@ public class FinancialYearManagementViewModel : ViewModelBase
     }
     private async void AppState_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+        try
         {
-            CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, true);
-        }
-        else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
-        {
-            CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, true);
-        }
+            if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+            {
+                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, true);
+            }
+            else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+            {
+                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, true);
+            }
 
-        await LoadFinancialYearsAsync();
+            await LoadFinancialYearsAsync();
+        }
+        catch (Exception ex)
+        {
+            CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
+        }
     }
 
     #endregion

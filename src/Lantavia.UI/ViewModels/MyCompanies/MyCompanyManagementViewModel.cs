@@ -212,12 +212,19 @@ namespace Lantavia.UI.ViewModels.MyCompanies
         }
         private async void AppState_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+            try
             {
-                this.CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, true);
+                if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+                {
+                    this.CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, true);
+                }
+                else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+                {
+                }
             }
-            else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+            catch (Exception ex)
             {
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
         }
     }

@@ -539,15 +539,22 @@ namespace Lantavia.UI.ViewModels.Reports
 
         private async void AppState_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(_appState.CurrentCompanyId))
+            try
             {
-                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
+                if (e.PropertyName == nameof(_appState.CurrentCompanyId))
+                {
+                    CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
 
-            }
-            else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
-            {
-                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                }
+                else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+                {
+                    CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
                 
+                }
+            }
+            catch (Exception ex)
+            {
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
         }
     }

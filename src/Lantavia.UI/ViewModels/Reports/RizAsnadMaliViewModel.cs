@@ -299,17 +299,24 @@ namespace Lantavia.UI.ViewModels.Reports
 
         private async void AppState_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if(e.PropertyName == nameof(_appState.CurrentCompanyId))
+            try
             {
-                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
-                await LoadDataAsync();
+                if(e.PropertyName == nameof(_appState.CurrentCompanyId))
+                {
+                    CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
+                    await LoadDataAsync();
+                }
+                else if (e.PropertyName == nameof(_appState.CurrentFinancialYearId))
+                {
+                    CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                    SetDateTime();
+                    CurrentPage = 1;
+                    await LoadDataAsync();
+                }
             }
-            else if (e.PropertyName == nameof(_appState.CurrentFinancialYearId))
+            catch (Exception ex)
             {
-                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
-                SetDateTime();
-                CurrentPage = 1;
-                await LoadDataAsync();
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
         }
     }

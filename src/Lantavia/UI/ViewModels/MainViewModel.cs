@@ -534,15 +534,22 @@ namespace Lantavia.UI.ViewModels
         }
         private async void AppState_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            //ویرایش کمپانی
-            if (e.PropertyName == nameof(_appState.CurrentCompanyId))
+            try
             {
-                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, true);
+                //ویرایش کمپانی
+                if (e.PropertyName == nameof(_appState.CurrentCompanyId))
+                {
+                    CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, true);
+                }
+                //ویرایش سال مالی
+                else if (e.PropertyName == nameof(_appState.CurrentFinancialYearId))
+                {
+                    CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, true);
+                }
             }
-            //ویرایش سال مالی
-            else if (e.PropertyName == nameof(_appState.CurrentFinancialYearId))
+            catch (Exception ex)
             {
-                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, true);
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
         }
         #endregion

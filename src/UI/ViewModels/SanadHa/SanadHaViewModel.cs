@@ -693,21 +693,27 @@ namespace Lantavia.UI.ViewModels.SanadHa
         #region Event Handlers
         private async void AppState_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+            try
             {
-                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, asNoTracking: false);
+                if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+                {
+                    CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, asNoTracking: false);
 
-                // بارگذاری مجدد اسناد
-                await LoadSanadsAsync();
+                    // بارگذاری مجدد اسناد
+                    await LoadSanadsAsync();
+                }
+                else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+                {
+                    CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, asNoTracking: false);
+
+                    // بارگذاری مجدد اسناد
+                    await LoadSanadsAsync();
+                }
             }
-            else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+            catch (Exception ex)
             {
-                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, asNoTracking: false);
-
-                // بارگذاری مجدد اسناد
-                await LoadSanadsAsync();
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
-
         }
         #endregion
 

@@ -200,20 +200,34 @@ namespace Lantavia.UI.ViewModels.InputOutput.Content
         }
         private async void SetAppState()
         {
-            CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
-            CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
+            try
+            {
+                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
+                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
+            }
+            catch (Exception ex)
+            {
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
+            }
             _appState.PropertyChanged -= AppState_PropertyChanged;
             _appState.PropertyChanged += AppState_PropertyChanged;
         }
         private async void AppState_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+            try
             {
-                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
+                if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+                {
+                    CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
+                }
+                else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+                {
+                    CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
+                }
             }
-            else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+            catch (Exception ex)
             {
-                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
         }
         #endregion

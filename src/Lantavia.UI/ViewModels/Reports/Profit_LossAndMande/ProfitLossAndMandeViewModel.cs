@@ -9,6 +9,8 @@ using Lantavia.Core.Models.DataBase;
 using Lantavia.Core.Models.General;
 using Lantavia.UI.Helper;
 using Lantavia.UI.Views.Reports.Profit_LossAndMande;
+using Lantavia.UI.Helper.CustomerMessageBox;
+using Lantavia.Core.Enums;
 
 
 namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
@@ -181,17 +183,23 @@ namespace Lantavia.UI.ViewModels.Reports.Profit_LossAndMande
 
         private async void AppState_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+            try
             {
+                if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+                {
 
-                    CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
+                        CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
+                }
+
+                if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+                {
+                        CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                }
             }
-
-            if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+            catch (Exception ex)
             {
-                    CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
-
         }
 
 

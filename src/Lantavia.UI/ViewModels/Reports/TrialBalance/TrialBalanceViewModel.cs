@@ -10,6 +10,7 @@ using Lantavia.Core.Models.General;
 using Lantavia.UI.Helper;
 using Lantavia.UI.Helper.CustomerMessageBox;
 using Lantavia.UI.Views.Reports.TrialBalance;
+using Lantavia.Core.Enums;
 
 namespace Lantavia.UI.ViewModels.Reports.TrialBalance
 {
@@ -236,17 +237,23 @@ namespace Lantavia.UI.ViewModels.Reports.TrialBalance
 
         private async void AppState_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+            try
             {
-                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId); 
+                if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+                {
+                    CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId); 
                 
-            }
+                }
 
-            if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+                if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+                {
+                    CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                }
+            }
+            catch (Exception ex)
             {
-                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
-
         }
 
 

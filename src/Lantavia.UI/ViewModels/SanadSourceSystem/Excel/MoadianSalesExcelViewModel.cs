@@ -18,6 +18,7 @@ using Lantavia.UI.Helper;
 using Lantavia.UI.Helper.Excel;
 using CustomerMessageBox = Lantavia.UI.Helper.CustomerMessageBox;
 using Lantavia.UI.ViewModels.SanadSourceSystem.Excel.Base;
+using Lantavia.UI.Helper.CustomerMessageBox;
 
 namespace Lantavia.UI.ViewModels.SanadSourceSystem.Excel
 {
@@ -188,13 +189,20 @@ namespace Lantavia.UI.ViewModels.SanadSourceSystem.Excel
         #region ─── Helper Methods ──────────────────────────────────────────────────────────
         private async void AppState_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+            try
             {
-                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
+                if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+                {
+                    CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
+                }
+                else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+                {
+                    CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                }
             }
-            else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+            catch (Exception ex)
             {
-                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
         }
         #endregion

@@ -485,11 +485,18 @@ namespace Lantavia.UI.ViewModels.InputOutput.Content
 
         private async void SetAppState()
         {
-            CurrentCompany = 
-                await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
+            try
+            {
+                CurrentCompany = 
+                    await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
 
-            CurrentFinancialYear =
-                await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                CurrentFinancialYear =
+                    await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+            }
+            catch (Exception ex)
+            {
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
+            }
 
             // برای حالتی که کاربر در همین صفحه company/year را عوض می‌کند
             _appState.PropertyChanged -= AppState_PropertyChanged;
@@ -498,15 +505,22 @@ namespace Lantavia.UI.ViewModels.InputOutput.Content
         }
         private async void AppState_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+            try
             {
-                CurrentCompany =
-                    await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
+                if (e.PropertyName == nameof(IApplicationStateService.CurrentCompanyId))
+                {
+                    CurrentCompany =
+                        await _companyService.GetByIdAsync(_appState.CurrentCompanyId);
+                }
+                else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+                {
+                    CurrentFinancialYear =
+                       await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                }
             }
-            else if (e.PropertyName == nameof(IApplicationStateService.CurrentFinancialYearId))
+            catch (Exception ex)
             {
-                CurrentFinancialYear =
-                   await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId);
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
         }
     }

@@ -574,9 +574,15 @@ namespace Lantavia.UI.ViewModels.InputOutput.Content
 
         private async void SetAppState()
         {
-
-            CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, asNoTracking: false);
-            CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, asNoTracking: false);
+            try
+            {
+                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, asNoTracking: false);
+                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, asNoTracking: false);
+            }
+            catch (Exception ex)
+            {
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
+            }
 
             _appState.PropertyChanged -= AppState_PropertyChanged; // جلوگیری از اضافه شدن چندباره
             _appState.PropertyChanged += AppState_PropertyChanged;
@@ -584,15 +590,22 @@ namespace Lantavia.UI.ViewModels.InputOutput.Content
 
         private async void AppState_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(_appState.CurrentCompanyId))
+            try
             {
-                CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, asNoTracking: false);
-                AllHesabs = await LoadAllHesabs();
+                if (e.PropertyName == nameof(_appState.CurrentCompanyId))
+                {
+                    CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, asNoTracking: false);
+                    AllHesabs = await LoadAllHesabs();
+                }
+                else if (e.PropertyName == nameof(_appState.CurrentFinancialYearId))
+                {
+                    CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, asNoTracking: false);
+                    AllHesabs = await LoadAllHesabs();
+                }
             }
-            else if (e.PropertyName == nameof(_appState.CurrentFinancialYearId))
+            catch (Exception ex)
             {
-                CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, asNoTracking: false);
-                AllHesabs = await LoadAllHesabs();
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
         }
 

@@ -14,6 +14,7 @@ using Lantavia.Core.Models.DataBase;
 using Lantavia.Core.Models.General;
 using Lantavia.UI.Helper;
 using Lantavia.UI.Views.Reports.Accounts;
+using Lantavia.UI.Helper.CustomerMessageBox;
 
 namespace Lantavia.UI.ViewModels.Reports.Accounts
 {
@@ -247,19 +248,26 @@ namespace Lantavia.UI.ViewModels.Reports.Accounts
 
         private async void AppState_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            switch (e.PropertyName)
+            try
             {
-                case nameof(_appState.CurrentCompanyId):
-                    CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
-                    ledgerFilter = null;
-                    await LoadAllAccountsAsync();
-                    break;
-                case nameof(_appState.CurrentFinancialYearId):
-                    CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
-                    ledgerFilter = null;
-                    SetDateTime();
-                    await LoadAllAccountsAsync();
-                    break;
+                switch (e.PropertyName)
+                {
+                    case nameof(_appState.CurrentCompanyId):
+                        CurrentCompany = await _companyService.GetByIdAsync(_appState.CurrentCompanyId, false);
+                        ledgerFilter = null;
+                        await LoadAllAccountsAsync();
+                        break;
+                    case nameof(_appState.CurrentFinancialYearId):
+                        CurrentFinancialYear = await _financialYearService.GetByIdAsync(_appState.CurrentFinancialYearId, false);
+                        ledgerFilter = null;
+                        SetDateTime();
+                        await LoadAllAccountsAsync();
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                CMessageBox.Show($"خطا در بارگذاری اطلاعات شرکت و سال مالی جاری:\n{ex.Message}", "خطا", CMessageBoxButton.OK, "E");
             }
         }
     }
